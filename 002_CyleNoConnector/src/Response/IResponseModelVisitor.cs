@@ -1,0 +1,13 @@
+using CyleNo.Connector.Model;
+using CyleNo.Exceptions;
+
+namespace CyleNo.Connector.Response
+{
+    /// <summary>
+    /// Called for each ObjectModel that a response contains.
+    /// </summary>
+    public interface IResponseModelVisitor
+    {
+        void Apply(ObjectModel model);
+    }
+}

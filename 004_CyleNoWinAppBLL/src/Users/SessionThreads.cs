@@ -1,0 +1,329 @@
+using log4net;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CyleNo.WinApp.BLL.Integrity;
+using CyleNo.WinApp.BLL.Utilities;
+using CyleNo.WinApp.BLL.Repository;
+using CyleNo.WinApp.BLL.Persistent;
+
+
+namespace CyleNo.WinApp.BLL.Users
+{
+    /// <summary>
+    /// This class holds several kinds of threads; 
+    /// (1) uploader (real upload data); 
+    /// (2) downloader (real download data); 
+    /// (3) normal protocol communications; 
+    /// (4) Background poller - auto pull notifications if SignalR not working
+    /// </summary>
+    static class SessionThreads
+    {
+        private const int maxNumberOfTasks = 20;
+        private static ILog _logger = LogManager.GetLogger(typeof (SessionThreads));
+        private static DateTime _lastSanityCheckTime = DateTime.Now;
+        private static Object _sanityLocker = new Object();
+
+
+        #region Code for setting up threads
+
+        /// <summary>
+        /// Sets up the scheduler center thread
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartSchedulerCenter(UserSessionContext input)
+        {
+            // Each worker gets its own foreground thread that blocks in StartWorkLoop, so the
+            // process stays alive until these loops return.
+            Thread _center = new Thread((x) =>
+                                            {
+                                                var obj = x as UserSessionContext;
+                                                obj.TaskSchedulingCenter.StartWorkLoop();
+                                            });
+            _center.Start(input);
+        }
+
+        /// <summary>
+        /// Sets up a task delayer
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartTaskDelayWorker(UserSessionContext input)
+        {
+            Thread _center = new Thread((x) =>
+            {
+                var obj = x as UserSessionContext;
+                obj.TaskSchedulingDelayWorker.StartWorkLoop();
+            });
+            _center.Start(input);
+        }
+
+        /// <summary>
+        /// Sets up a upload data thread
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartUploader(UserSessionContext input)
+        {
+            Thread _center = new Thread((x) =>
+                                            {
+                                                var obj = x as UserSessionContext;
+                                                obj.UploadDataTaskScheduler.StartWorkLoop();
+                                            });
+            _center.Start(input);
+        }
+
+        /// <summary>
+        /// Sets up a download data thread
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartDownloader(UserSessionContext input)
+        {
+            Thread _center = new Thread((x) =>
+                                            {
+                                                var obj = x as UserSessionContext;
+                                                obj.DownloadDataTaskScheduler.StartWorkLoop();
+                                            });
+            _center.Start(input);
+        }
+
+        /// <summary>
+        /// Sets up a non data transmission thread
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartNonDataTranmission(UserSessionContext input)
+        {
+            Thread center = new Thread((x) =>
+                                           {
+                                               var obj = x as UserSessionContext;
+                                               obj.NonDataTransimissionTaskScheduler.StartWorkLoop();
+                                           });
+            center.Start(input);
+        }
+
+        #endregion
+        #region Code for background poller thread
+
+        /// <summary>
+        /// Create and start background poller thread
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartPoller(UserSessionContext input)
+        {
+            Thread _center = new Thread((x) =>
+                {
+                    var obj = x as UserSessionContext;
+                    while (true)
+                    {
+                        // The wait blocks until the timer or a notification sets the event.
+                        // Killing the session must also set it, or this thread never sees
+                        // IsKilling.
+                        obj.StartPollerEvent.WaitOne();
+                        if (obj.IsKilling)
+                        {
+                            break;
+                        }
+                        ZeroPenaltyLogger.ZPDebug(_logger, () => "Poller wakened ..." + DateTime.Now.ToShortDateString());
+
+                        // pull diff from the server
+                        try
+                        {
+                            // A server revision of 0 means no diff base exists yet. The whole tree
+                            // is downloaded first to learn the highest revision, then the diff is
+                            // pulled from it.
+                            if (obj.InstanceContext.ServerRevision > 0)
+                            {
+                                obj.Command.DownloadDiff();
+                            }
+                            else
+                            {
+                                Int64 maxRevision = 0;
+                                obj.Command.DownloadEntireSystemHelper(null, obj.LifeTimeContext.RootMetadata, true, ref maxRevision);
+                                // The revision only moves forward; a lower maxRevision from the
+                                // full download is ignored.
+                                if (maxRevision > obj.InstanceContext.ServerRevision)
+                                {
+                                    obj.InstanceContext.ServerRevision = maxRevision;
+                                }
+                                obj.Command.DownloadDiff();
+                            }
+
+                            // wake the loader at the last step
+                            obj.LoadTaskEvent.Set();
+                        }
+                        catch (Exception e)
+                        {
+                            ZeroPenaltyLogger.ZPError(_logger, e);
+                        }
+
+                        // restart SignalR for communicating
+                        if (!obj.PollingBehaviorController.IsSignalRWorking)
+                        {
+                            obj.StartReceiveNotifications();
+                        }
+                    }
+                });
+            _center.Start(input);
+        }
+        #endregion
+        #region Code for sanity check
+        /// <summary>
+        /// Set up sanity check
+        /// </summary>
+        /// <param name="input"></param>
+        public static void StartSanityCheck(UserSessionContext input)
+        {
+            // Each call starts a new thread. The 5-minute gate below limits the full rescan, not
+            // thread creation.
+            Thread _center = new Thread((x) =>
+                {
+                    var obj = x as UserSessionContext;
+                    if (obj.IsKilling)
+                        return;
+
+
+                    var diff = obj.SyncMetric.CalculateDifferences();
+                    obj.SyncMetric.CalculateUsageDifference();
+
+                    // When metadata matches both local and server counts, the check ends before
+                    // the lock.
+                    if (diff.Item1 == 0 && diff.Item2 == 0)
+                    {
+                        return;
+
+                    }
+
+                    lock (_sanityLocker)
+                    {
+                        // A full rescan runs at most once every 5 minutes across all sessions,
+                        // since the locker and the timestamp are static.
+                        if (_lastSanityCheckTime.AddMinutes(5) > DateTime.Now)
+                        {
+                            return;
+                        }
+
+                        _lastSanityCheckTime = DateTime.Now;
+
+                        int folderCount = 0;
+
+                        // fileCount starts at 1 for the local scan but at 0 for the metadata scan
+                        // below, so local file totals carry that extra 1.
+                        int fileCount = 1;
+
+                        Int64 totalSize = 0;
+
+
+                        DirAndFileCounter.Scan(obj.FileSystemContext.UserCylenoRootFolder, ref fileCount, ref folderCount, ref totalSize);
+
+                        // The Scan call passes its counters as (files, folders), but here they are
+                        // given in the order (folderCount, fileCount) to parameters declared as
+                        // (fileCounter, folderCounter). Check the order before relying on the
+                        // per-type values; the summed totals are unaffected.
+                        obj.SyncMetric.UpdateLocalCounters(folderCount, fileCount);
+                        obj.SyncMetric.UpdateLocalUsage(totalSize);
+
+                        // Reset before reuse: ScanMetadata accumulates into the ref counters.
+                        fileCount = 0;
+                        folderCount = 0;
+
+                        obj.InstanceContext.LocalFileSystemScanner.ScanMetadata(obj.LifeTimeContext.RootMetadata, ref fileCount, ref folderCount);
+
+                        obj.SyncMetric.UpdateMetadataCounters(folderCount, fileCount);
+
+                        // Server counters are refreshed after the local recount, so the second
+                        // CalculateDifferences compares fresh values on both sides.
+                        obj.InitServerStatus();
+                        diff = obj.SyncMetric.CalculateDifferences();
+
+                        // A negative local difference means more items on disk than in metadata,
+                        // so the local drive is rescanned. Otherwise a server mismatch triggers a
+                        // full download.
+                        if (diff.Item1 < 0)
+                        {
+                            obj.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null);
+                        }
+                        else if (diff.Item2 != 0)
+                        {
+                            obj.Command.DownloadEntireSystem();
+                        }
+                    }
+                });
+            _center.Start(input);
+        }
+        #endregion
+
+        /// <summary>
+        /// Sets up a load local task queue to the scheduler center
+        /// Note that: in Cyleno instance context, we should but can not add to check if the user is signed in; or,
+        /// we can not load the instance successfully. We assume that we have signed in when we call load task
+        /// </summary>
+        /// <param name="input"></param>
+        public static void CreateAndStartLoader(UserSessionContext input)
+        {
+            Thread _center = new Thread((x) =>
+            {
+                var obj = x as UserSessionContext;
+                // On start, every task left in the working file is moved back to the pending file.
+                // Any work in progress when the client last stopped is then re-queued through the
+                // normal pending path.
+                IScheduleTaskRepositoryTable task = RepositoryTableFactory.CreateOrGetScheduleTaskTable();
+                IEnumerable<ScheduleTask> allScheduleTasks = task.LoadScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath);
+                task.InsertScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath, allScheduleTasks);
+                // int.MaxValue clears the whole working file.
+                task.DeleteScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath, int.MaxValue);
+
+                while (true)
+                {
+                    // First, this thread should stop at this point and wait for wake up signal (e.g. user's queue is empty, new write task is finished)
+                    obj.LoadTaskEvent.WaitOne();
+                    if (obj.IsKilling)
+                    {
+                        break;
+                    }
+                    ZeroPenaltyLogger.ZPDebug(_logger,
+                        () => "Task queue is empty and start to load more tasks from disk ...");
+                    // Tasks load only when the in-memory queue is empty, so a wake-up while work
+                    // is pending does nothing.
+                    if (obj.HasNoPendingTasks()) // User has no task in the queue
+                    {
+                        try
+                        {
+                            IEnumerable<ScheduleTask> pendingTasks = task.LoadScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath,
+                                maxNumberOfTasks);
+                            if (pendingTasks.Count() == 0)
+                            {
+                                // With no pending work, the local revision is raised to the server
+                                // revision and a background consistency check is started.
+                                if (obj.InstanceContext.ServerRevision > obj.InstanceContext.LocalRevision)
+                                {
+                                    obj.InstanceContext.LocalRevision = obj.InstanceContext.ServerRevision;
+                                    // Since it is a sanity check for now, no need to wait for it after trigger it
+                                    SessionThreads.StartSanityCheck(obj);
+                                }
+                                continue;
+                            }
+
+                            // send the pending tasks back to working task
+                            task.InsertScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath, pendingTasks);
+                            ZeroPenaltyLogger.ZPDebug(_logger, () => string.Format("Just send {0} tasks (normal) into the scheduler queue.", pendingTasks.Count()));
+                            // This removes as many tasks as were loaded, assuming LoadScheduleTask
+                            // returns the first entries of the pending file.
+                            task.DeleteScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath, pendingTasks.Count());
+
+                            foreach (var t in pendingTasks)
+                            {
+                                obj.TaskSchedulingCenter.Enqueue(t);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            ZeroPenaltyLogger.ZPError(_logger,e);
+                        }
+                    }
+                }
+            });
+            _center.Start(input);
+        }
+    }
+}
