@@ -58,7 +58,7 @@ namespace CyleNo.Connector.Model
             root.CustomAttributes |= CustomFileAttributes.TrashDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
             // A single separator plus the name, for example "\Recent" on Windows.
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }
@@ -73,7 +73,7 @@ namespace CyleNo.Connector.Model
             root.TagsList.Add(RECENT_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.RecentDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }
@@ -88,7 +88,7 @@ namespace CyleNo.Connector.Model
             root.TagsList.Add(FAVORITE_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.FavoriteDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }
@@ -103,7 +103,7 @@ namespace CyleNo.Connector.Model
             root.TagsList.Add(OWN_SHARE_LINK_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.MyShareDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }
@@ -118,7 +118,7 @@ namespace CyleNo.Connector.Model
             root.TagsList.Add(VISITED_SHARE_LINK_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.VisitedShareLinkDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }
@@ -132,7 +132,7 @@ namespace CyleNo.Connector.Model
             DirectoryModel root = new DirectoryModel(GroupRootName, "w2_", string.Empty, null, date, "w2_", 0, 0, 0, true, true, false, false, false, false, false, false, false);
             root.TagsList.Add(GROUP_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
-            root.Path = Path.DirectorySeparatorChar + root.Name;
+            root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
 
             return root;
         }

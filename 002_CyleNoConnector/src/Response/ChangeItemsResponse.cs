@@ -76,7 +76,7 @@ namespace CyleNo.Connector.Response
             foreach (var itm in this.Deleted)
             {
                 itm.Hash = vistor.Apply(itm.Hash, itm.Id);
-                itm.ParentHash = vistor.Apply(itm.ParentHash, itm.Id);
+                itm.ParentHash = vistor.Apply(itm.ParentHash, itm.PId);
             }
 
             // Share-link and group-member changes are remapped by NodeId, not by an item id.

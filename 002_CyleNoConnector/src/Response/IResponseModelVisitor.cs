@@ -1,5 +1,4 @@
 using CyleNo.Connector.Model;
-using CyleNo.Exceptions;
 
 namespace CyleNo.Connector.Response
 {

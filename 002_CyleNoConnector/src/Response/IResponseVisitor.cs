@@ -9,5 +9,6 @@ namespace CyleNo.Connector.Response
         /// ハッシュ値を置き換えて処理する
         /// </summary>
         string Apply(string hash, long targetId);
+        string Apply(string hash);
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CyleNo.Connector.Response;
 using CyleNo.Runtime.Interfaces.Operations;
-using CyleNo.Exceptions;
 using CyleNo.Exceptions.Ops;
 using CyleNo.Exceptions.Data;
 using CyleNo.Exceptions.DatabaseLayer;

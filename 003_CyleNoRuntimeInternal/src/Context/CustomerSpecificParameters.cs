@@ -1,5 +1,3 @@
-using CyleNo.Runtime.Interfaces.Requests;
-
 namespace CyleNo.Runtime.Internal.Context
 {
     public class CustomerSpecificParameters

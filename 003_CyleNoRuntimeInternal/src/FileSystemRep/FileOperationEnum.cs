@@ -1,5 +1,3 @@
-using QuickGraph;
-
 namespace CyleNo.Runtime.Internal.FileSystemRep
 {
     #region Enumerations

@@ -1,6 +1,4 @@
 using System;
-using CyleNo.DataModeling.Internal.FileSystemRep;
-using CyleNo.DataModeling.Internal.Services.FileSystem;
 
 namespace CyleNo.Runtime.Internal.FileSystemRep
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QuickGraph;
 
 namespace CyleNo.Runtime.Internal.FileSystemRep
 {

@@ -1,5 +1,4 @@
 using System;
-using CyleNo.DataModeling.Internal.Services.FileSystem;
 
 namespace CyleNo.Runtime.Internal.FileSystemRep
 {

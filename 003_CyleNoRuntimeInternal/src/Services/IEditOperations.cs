@@ -1,4 +1,3 @@
-using CyleNo.Runtime.Interfaces.Requests;
 using CyleNo.Runtime.Internal.Services.Response;
 
 namespace CyleNo.Runtime.Internal.Services

@@ -1,4 +1,3 @@
-using CyleNo.DataModeling.Internal.Entities;
 using CyleNo.Runtime.Internal.Services.Response;
 using CyleNo.Runtime.Internal.FileSystemRep;
 

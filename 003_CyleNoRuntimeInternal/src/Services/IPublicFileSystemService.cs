@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyleNo.DataModeling.Internal.Entities;
 using CyleNo.Runtime.Internal.FileSystemRep;
 
 namespace CyleNo.Runtime.Internal.Services

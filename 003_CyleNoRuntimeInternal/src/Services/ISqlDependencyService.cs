@@ -1,5 +1,8 @@
 namespace CyleNo.Runtime.Internal.Services
 {
+    /// <summary>
+    /// Entry point for database change notifications for one account.
+    /// </summary>
     public interface ISqlDependencyService
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CyleNo.Runtime.Internal.Services.Request;
 using CyleNo.Runtime.Internal.Services.Response;
 using CyleNo.Runtime.Interfaces.Operations;
-using CyleNo.Runtime.Interfaces.Requests;
 
 namespace CyleNo.Runtime.Internal.Features.Isomorphism
 {

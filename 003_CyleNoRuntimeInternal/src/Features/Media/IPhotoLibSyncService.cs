@@ -1,7 +1,5 @@
 using CyleNo.Runtime.Internal.Services;
 using CyleNo.Runtime.Internal.Services.Response;
-using CyleNo.Runtime.Interfaces.Requests;
-using CyleNo.Runtime.Interfaces.Operations;
 using CyleNo.Runtime.Interfaces.Features.MediaLib;
 
 namespace CyleNo.Runtime.Internal.Features.Media

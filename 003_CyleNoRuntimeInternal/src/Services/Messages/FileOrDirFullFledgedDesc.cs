@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CyleNo.Runtime.Internal.Services.Response;
 using CyleNo.Runtime.Internal.FileSystemRep;
-using CyleNo.Runtime.Interfaces.Responses;
 
 namespace CyleNo.Runtime.Internal.Services.Messages
 {

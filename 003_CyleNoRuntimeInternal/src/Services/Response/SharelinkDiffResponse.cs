@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyleNo.Runtime.Interfaces.Responses;
 using CyleNo.Runtime.Internal.FileSystemRep;
 using CyleNo.Runtime.Internal.Services.Messages;
 
