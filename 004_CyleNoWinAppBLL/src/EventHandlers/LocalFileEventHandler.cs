@@ -72,10 +72,10 @@ namespace CyleNo.WinApp.BLL.EventHandlers
             // Path is set before EnableRaisingEvents; an invalid path throws here.
             watcher.Path = this._fileSystemContext.UserCylenoRootFolder;
 
-            /* Watch for changes in LastAccess and LastWrite times, and 
-               the renaming of files or directories. */
+            /* Watch for changes in LastWrite times, and the renaming of files or directories;
+               not LastAccess, since the client's own reads would raise Changed again. */
             watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
-                                 | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+                                 | NotifyFilters.LastWrite;
 
 
             // Watch all files.

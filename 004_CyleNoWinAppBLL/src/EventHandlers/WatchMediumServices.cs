@@ -135,7 +135,7 @@ namespace CyleNo.WinApp.BLL.EventHandlers
             // Need another List to avoid collection-change-while-iteration issue
             List<int> markedHashValues = new List<int>();
             // Popup the items whose time stamps are more than a minute old
-            foreach (KeyValuePair<int, Payload> pair in this._typeSafeRep)
+            foreach (System.Collections.Generic.KeyValuePair<int, Payload> pair in this._typeSafeRep)
             {
                 int key = pair.Key;
                 Payload payload = pair.Value;

@@ -2,14 +2,6 @@ using System;
 
 namespace CyleNo.WinApp.BLL.Events
 {
-    public enum RunningStateEnum
-    {
-        Unkown,
-        Inactive,
-        Active,
-        Offline
-    }
-
     public static class AppStateFactory
     {
         public static AppState CreateActiveState(int total)

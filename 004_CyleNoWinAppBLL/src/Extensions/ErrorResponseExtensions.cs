@@ -1,4 +1,6 @@
 using CyleNo.Connector.Response;
+using CyleNo.Connector.Translator;
+using CyleNo.Runtime.Interfaces.Operations;
 
 namespace CyleNo.WinApp.BLL.Extensions
 {
@@ -14,6 +16,24 @@ namespace CyleNo.WinApp.BLL.Extensions
                                  response.SubError ?? string.Empty,
                                  response.SubErrorCode
                 );
+        }
+
+        /// <summary>
+        /// The server refused the name because an item of that name is already there.
+        /// </summary>
+        public static bool IsNameAlreadyInUse(this ErrorResponse response)
+        {
+            return response.ErrorCode == (int)ErrorGroup.Operation
+                   && response.SubErrorCode == (int)OperationProcessingResult.FileNameWasOccupied;
+        }
+
+        /// <summary>
+        /// The file's content cannot be had yet; the caller may try again.
+        /// </summary>
+        public static bool IsFileContentNotAvailable(this ErrorResponse response)
+        {
+            return response.ErrorCode == (int)ErrorGroup.Operation
+                   && response.SubErrorCode == (int)OperationProcessingResult.FileContentUnavailable;
         }
     }
 }

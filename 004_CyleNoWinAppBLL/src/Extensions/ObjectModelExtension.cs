@@ -71,7 +71,7 @@ namespace CyleNo.WinApp.BLL.Extensions
         public static RemoteTaskProperty MakeProperties(
                                                    this ObjectModel model,
                                                    UserFileSystemContext fileSystemContext,
-                                                   bool isAdded
+                                                   bool isAdded = true
             )
         {
             // The folder flag depends only on whether share info is present, not on the model's
@@ -120,7 +120,7 @@ namespace CyleNo.WinApp.BLL.Extensions
         /// Any exception from building or queuing the task is logged and turned into a false
         /// return.
         /// </summary>
-        public static bool ApplyNotification(ObjectModel changedModel, UserFileSystemContext fileSystemContext, bool isAdded)
+        public static bool ApplyNotification(this ObjectModel changedModel, UserFileSystemContext fileSystemContext, bool isAdded)
         {
             bool successful = true;
             try

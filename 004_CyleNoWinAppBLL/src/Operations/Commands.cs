@@ -1,7 +1,4 @@
-using FennoBex.CyleNoSDK.Response.Standard;
-using FennoBex.CyleNoSDK.Transfer;
 using CyleNo.Connector.Model;
-using CyleNo.Connector.Model.Pages;
 using CyleNo.Connector.Response;
 using CyleNo.Runtime.Interfaces.Responses;
 using CyleNo.SDK;
@@ -20,11 +17,12 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using CyleNo.Runtime.Interfaces.Protocol;
 using CyleNo.Runtime.Interfaces;
 
 namespace CyleNo.WinApp.BLL.Operations
 {
+    using Notification = CyleNo.WinApp.BLL.Notification.Notification;
+
     public class Commands
     {
         private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(Commands));
@@ -86,7 +84,7 @@ namespace CyleNo.WinApp.BLL.Operations
         /// <summary>
         /// Full download from the root. The stored server revision only moves forward, never back.
         /// </summary>
-        public void DownloadEntireSystem(BackgroundWorker worker)
+        public void DownloadEntireSystem(BackgroundWorker worker = null)
         {
             long overallRevision = 0;
             DownloadEntireSystemHelper(worker, _sessionContext.LifeTimeContext.RootMetadata, true,
@@ -273,7 +271,7 @@ namespace CyleNo.WinApp.BLL.Operations
         /// metrics, then applies remote deletions before additions and advances the server revision
         /// only if every change was applied.
         /// </summary>
-        public void DownloadDiff(BackgroundWorker worker)
+        public void DownloadDiff(BackgroundWorker worker = null)
         {
             // The sync call is made before the group and profile requests, but its result is only
             // checked after them, so group and plan updates happen even when polling fails.
@@ -384,11 +382,11 @@ namespace CyleNo.WinApp.BLL.Operations
                 () =>
                     $"Polled to revision {revisionFromServer.ToString()}, {addedTotal.ToString()} added and {deletedTotal.ToString()} deleted.");
 
-            // With nothing changed, polling is set as fast as possible and the server revision is
+            // With nothing changed, the poll wait grows by one step and the server revision is
             // left as it is.
             if (total == 0)
             {
-                _sessionContext.PollingBehaviorController.UpdateSpeedBy(isAsFastAsPossible: true, dataSize: 1);
+                _sessionContext.PollingBehaviorController.UpdateSpeedBy(increase: true, step: 1);
                 return;
             }
             // A server revision not ahead of the local one means the changes were already applied.
@@ -474,8 +472,8 @@ namespace CyleNo.WinApp.BLL.Operations
                 _sessionContext.InstanceContext.ServerRevision = revisionFromServer;
             }
 
-            // Slows polling down after a poll that carried changes.
-            _sessionContext.PollingBehaviorController.UpdateSpeedBy(isAsFastAsPossible: false, dataSize: 5);
+            // Speeds polling up after a poll that carried changes.
+            _sessionContext.PollingBehaviorController.UpdateSpeedBy(increase: false, step: 5);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using CyleNo.Connector.Response;
+using CyleNo.Connector.Translator;
 using CyleNo.SDK;
 
 
@@ -18,7 +19,7 @@ namespace CyleNo.WinApp.BLL.Operations
     /// </summary>
     public class FileTransfer
     {
-        private const string _fileTransferUrl = "https://files.example/api/transfer";
+        private readonly string _fileTransferUrl = Environments.FILESYS_HOST_URL + "/api/transfer";
 
         private const int chunkSize = 20971520;
 
@@ -117,7 +118,7 @@ namespace CyleNo.WinApp.BLL.Operations
             catch (Exception e)
             {
                 isGoodState = false;
-                Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, e.Message);
+                Error = new ErrorResponse((int) ErrorGroup.System, e.Message);
             }
             finally
             {
@@ -162,7 +163,7 @@ namespace CyleNo.WinApp.BLL.Operations
             catch (Exception e)
             {
                 isGoodState = false;
-                Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, e.Message);
+                Error = new ErrorResponse((int) ErrorGroup.System, e.Message);
                 // On a failure here no response callback follows, so this Set is the only thing
                 // that frees the waiting thread.
                 transferCompletedEvent.Set();
@@ -204,7 +205,7 @@ namespace CyleNo.WinApp.BLL.Operations
                             }
                             else
                             {
-                                Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, "Json is null.");
+                                Error = new ErrorResponse((int) ErrorGroup.System, "Json is null.");
                                 isGoodState = false;
                             }
 
@@ -219,7 +220,7 @@ namespace CyleNo.WinApp.BLL.Operations
             catch (Exception e)
             {
                 isGoodState = false;
-                Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, e.Message);
+                Error = new ErrorResponse((int) ErrorGroup.System, e.Message);
             }
             finally
             {

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using CyleNo.Connector.Response;
+using CyleNo.Connector.Translator;
 using CyleNo.SDK;
 
 namespace CyleNo.WinApp.BLL.Operations
@@ -102,7 +103,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         //handle response
                         if (!returnValue.IsSuccessStatusCode)
                         {
-                            Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, "chunkTransfer error");
+                            Error = new ErrorResponse((int) ErrorGroup.System, "chunkTransfer error");
                             isGoodState = false;
                             return;
                         }
@@ -150,7 +151,7 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             catch (Exception)
             {
-                Error = new ErrorResponse((int) ErrorResponse.ErrorCode.generalError, "chunkTransfer error");
+                Error = new ErrorResponse((int) ErrorGroup.System, "chunkTransfer error");
                 isGoodState = false;
             }
         }

@@ -226,7 +226,7 @@ namespace CyleNo.WinApp.BLL.Operations
             var subSyncMetas = repo.LoadObjectProperties<SyncMetadata>(dirContentRepoId, false);
             foreach (var sub in subSyncMetas)
                 {
-                sub.SetRuntimePath((dirMetadata.Path + Path.DirectorySeparatorChar + dirMetadata.Name).NormalizeRelativePath());
+                sub.SetRuntimePath(WellDefPath.NormalizeRelativePath(dirMetadata.Path + Path.DirectorySeparatorChar + dirMetadata.Name));
                 }
             var subFilesInDir = Directory.GetFiles(dirFullPath);
 
@@ -283,7 +283,7 @@ namespace CyleNo.WinApp.BLL.Operations
             var subSyncMetas = repo.LoadObjectProperties<SyncMetadata>(dirContentRepoId, false);
             foreach (var sub in subSyncMetas)
                 {
-                sub.SetRuntimePath((dirMetadata.Path + Path.DirectorySeparatorChar + dirMetadata.Name).NormalizeRelativePath());
+                sub.SetRuntimePath(WellDefPath.NormalizeRelativePath(dirMetadata.Path + Path.DirectorySeparatorChar + dirMetadata.Name));
                 }
             var subDirList = Directory.GetDirectories(dirFullPath);
         

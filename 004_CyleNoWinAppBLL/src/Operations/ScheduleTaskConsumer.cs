@@ -1,27 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using FennoBex.CyleNo;
 using log4net;
-using CyleNo.Connector.Interface;
 using CyleNo.Connector.Model;
 using CyleNo.SDK;
-using CyleNo.SDK.ErrorInterpreter;
-using CyleNo.WinApp.BLL.Delta;
 using CyleNo.WinApp.BLL.Events;
 using CyleNo.WinApp.BLL.Extensions;
-using CyleNo.WinApp.BLL.HighWaterMark;
 using CyleNo.WinApp.BLL.Integrity;
-using CyleNo.WinApp.BLL.Localization;
 using CyleNo.WinApp.BLL.Notification;
-using CyleNo.WinApp.BLL.Operations.MultiThreadingDownloader;
 using CyleNo.WinApp.BLL.Persistent;
 using CyleNo.WinApp.BLL.Repository;
 using CyleNo.WinApp.BLL.Users;
-using CyleNo.WinApp.BLL.Users.WorkContext;
 using CyleNo.WinApp.BLL.Utilities;
-using CyleNo.Runtime.Interfaces.SyncConfigurationAdapter;
-using CyleNo.WinApp.Entity;
 
 namespace CyleNo.WinApp.BLL.Operations
 {
@@ -2166,7 +2156,7 @@ namespace CyleNo.WinApp.BLL.Operations
 
             TaskProcessingNextStep result = TaskProcessingNextStep.NeverToBeReached;
 
-            AnalysisReporter.Print(task.Properties.UId, AnalysisReporter.Column.State, task.Properties.State.ToString());
+            AnalysisReporter.Print(task.Properties.UId, AnalysisReporter.Column.Action, task.Properties.State.ToString());
             AnalysisReporter.Print(task.Properties.UId, AnalysisReporter.Column.Name, task.Properties.Name);
             AnalysisReporter.Print(task.Properties.UId, AnalysisReporter.Column.IsFolder, task.Properties.IsFolder.ToString());
             AnalysisReporter.Print(task.Properties.UId, AnalysisReporter.Column.StartTime, DateTime.Now.Ticks.ToString());

@@ -5,7 +5,6 @@ using Timer = System.Timers.Timer;
 using System.Threading;
 using CyleNo.WinApp.BLL.Events;
 using CyleNo.WinApp.BLL.Persistent;
-using CyleNo.WinApp.BLL.REST;
 using CyleNo.WinApp.BLL.Repository;
 using CyleNo.WinApp.BLL.Users;
 using CyleNo.WinApp.BLL.Extensions;

@@ -1,7 +1,6 @@
 using System;
 
 using System.IO;
-using RuntimeHelper.FileHelper;
 
 
 namespace CyleNo.WinApp.BLL.Repository

@@ -241,7 +241,7 @@ namespace CyleNo.WinApp.BLL.Users
                         // full download.
                         if (diff.Item1 < 0)
                         {
-                            obj.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null);
+                            obj.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null, false, true);
                         }
                         else if (diff.Item2 != 0)
                         {

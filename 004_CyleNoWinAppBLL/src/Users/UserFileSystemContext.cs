@@ -5,7 +5,6 @@ using System.Linq;
 using log4net;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
-using CyleNo.Logging;
 
 using CyleNo.SDK.Interfaces.Models;
 using CyleNo.WinApp.BLL.Repository;
@@ -13,7 +12,6 @@ using CyleNo.WinApp.BLL.Utilities;
 
 using CyleNo.WinApp.BLL.Users;
 
-using RuntimeHelper.FileHelper;
 
 namespace CyleNo.WinApp.BLL.Users
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
-using CyleNo.Logging;
 using CyleNo.SDK;
 using CyleNo.WinApp.BLL.Operations;
 using CyleNo.WinApp.BLL.Realtime;

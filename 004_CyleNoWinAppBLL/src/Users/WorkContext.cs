@@ -10,9 +10,7 @@ using System.Web;
 
 using log4net;
 using log4net.Core;
-using CyleNo.Logging;
 using CyleNo.SDK;
-using CyleNo.SDK.Interfaces.DAL;
 using CyleNo.SDK.Interfaces.Models;
 using CyleNo.SDK.Interfaces.Response;
 using CyleNo.WinApp.BLL.BLLSetting;
@@ -25,7 +23,6 @@ using CyleNo.WinApp.BLL.Realtime;
 using CyleNo.WinApp.BLL.Repository;
 
 using CyleNo.WinApp.BLL.Utilities;
-using CyleNo.WinApp.BLL.Utilities.UploadServer;
 using ObjectModel = CyleNo.Connector.Model.ObjectModel;
 using CyleNo.WinApp.BLL.Users;
 

@@ -27,7 +27,7 @@ namespace CyleNo.WinApp.BLL.Utilities
             return hash;
         }
 
-        public static string GenerateFileContentHash(string fullpath)
+        public static string GenerateFileContentHash(this string fullpath)
         {
             string hash = string.Empty;
             {
@@ -43,7 +43,7 @@ namespace CyleNo.WinApp.BLL.Utilities
         /// <summary>
         /// UTC; a missing path yields a fixed placeholder time rather than an exception.
         /// </summary>
-        public static DateTime RetrieveFileTimeStamp(string fileFullPath)
+        public static DateTime RetrieveFileTimeStamp(this string fileFullPath)
         {
             FileInfo fi = new FileInfo(fileFullPath);
 
