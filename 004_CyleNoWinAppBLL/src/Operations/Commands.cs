@@ -310,6 +310,10 @@ namespace CyleNo.WinApp.BLL.Operations
             {
                 WorkContext.NotificationService.Enqueue(new Notification("You have left group " + GroupMembershipDifference.Item2.FirstOrDefault().Name,
                                         NotificationEnum.Warning));
+                foreach (var groupItem in GroupMembershipDifference.Item2.ToList())
+                {
+                    _sessionContext.FileSystemContext.RemoveGroupMetaData(groupItem.Id);
+                }
             }
 
             var oldUserPlanName = _sessionContext.InstanceContext.planName;
@@ -333,7 +337,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         // Capacity is read from the base profile only when the plan name changed;
                         // a value that is missing or not numeric is logged and the old capacity
                         // stays.
-                        long planCapacity = Convert.ToInt64(baseProfile["capacityInGig"]);
+                        long planCapacity = Convert.ToInt64(baseProfile["capacityInGig"]) * 1024;
                         this._sessionContext.SyncMetric.PlanCapacity = planCapacity;
                     }
                     catch(Exception)

@@ -10,9 +10,14 @@ namespace CyleNo.WinApp.BLL.Repository
     /// </summary>
     public class ObjectProperties
     {
+        /// <summary>
+        /// The string fields start empty, as a stored entry reads back, so an entry that was never
+        /// given them (an activity) can still be written.
+        /// </summary>
         protected ObjectProperties(string uid)
         {
             UId = uid;
+            GlobalHash = GlobalPHash = BlobId = MD5 = string.Empty;
         }
 
         public string UId { get; private set; }

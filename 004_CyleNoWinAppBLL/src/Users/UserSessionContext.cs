@@ -240,14 +240,22 @@ namespace CyleNo.WinApp.BLL.Users
         }
 
         /// <summary>
-        /// Setting IsKilling last lets workers observe it and exit; the threads themselves are not
-        /// joined here.
+        /// IsKilling is set first; then the loader and the poller are woken and each consumer gets
+        /// an empty wake-up item, so every session thread sees IsKilling and returns. The threads
+        /// themselves are not joined here.
         /// </summary>
         public void Stop()
         {
             StopReceiveNotifications();
             _pollerBehaviorDecider.Stop();
             IsKilling = true;
+            LoadTaskEvent.Set();
+            StartPollerEvent.Set();
+            TaskSchedulingCenter.Enqueue(null);
+            NonDataTransimissionTaskScheduler.Enqueue(null);
+            UploadDataTaskScheduler.Enqueue(null);
+            DownloadDataTaskScheduler.Enqueue(null);
+            TaskSchedulingDelayWorker.Enqueue(null);
         }
 
         /// <summary>
