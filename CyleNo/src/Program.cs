@@ -96,6 +96,7 @@ namespace CyleNo.WinApp
             session.InstanceContext.LoadRevisionsFromDisk();
             session.InitServerStatus();
             session.InstanceContext.SyncActivityService.init();
+            session.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null, false, true);
 
             WorkContext.AppStatusService.Subscribe((s, state) => _logger.Info("Status: " + state.GetMessage().Item1));
             WorkContext.NotificationService.Subscribe((s, notification) => _logger.Info("Notification: " + notification.ToString()));
