@@ -326,6 +326,8 @@ namespace CyleNo.WinApp.BLL.Integrity
                 }
             }
 
+            // Wakes the loader for the tasks queued above, as the watcher's handlers do.
+            _fileSystemContext.ProductNewTaskMessage();
             return true;
         }        
 
