@@ -382,9 +382,7 @@ namespace CyleNo.WinApp.BLL.Operations
 
             UpdateLocalMetrics(syncResult);
 
-            ZeroPenaltyLogger.ZPDebug(_logger,
-                () =>
-                    $"Polled to revision {revisionFromServer.ToString()}, {addedTotal.ToString()} added and {deletedTotal.ToString()} deleted.");
+            _logger.Info($"Polled to revision {revisionFromServer.ToString()}, {addedTotal.ToString()} added and {deletedTotal.ToString()} deleted.");
 
             // With nothing changed, the poll wait grows by one step and the server revision is
             // left as it is.

@@ -209,6 +209,7 @@ namespace CyleNo.WinApp.BLL.Users
                 if (!_isSignalRWorking)
                     _isSignalRWorking = true;
                 _lastTimeNotification = DateTime.Now;
+                _logger.Info("Notification from the server; waking the poller.");
                 // Each notification wakes the poller at once, independent of the timer schedule.
                 _sessionContext.StartPollerEvent.Set();
             }
