@@ -46,7 +46,8 @@ namespace CyleNo.WinApp.BLL.Utilities
         }
 
         /// <summary>
-        /// True while another handle keeps the file open; a missing file is not locked.
+        /// True while another handle writes the file (or denies reading it); readers, such as the
+        /// client's own hashing on another thread, do not lock it. A missing file is not locked.
         /// </summary>
         public static bool IsFileLocked(string fullPath)
         {
@@ -57,7 +58,7 @@ namespace CyleNo.WinApp.BLL.Utilities
 
             try
             {
-                using (new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.None))
+                using (new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                 }
 
