@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Threading;
-using System.Web;
 using log4net;
 using Microsoft.Win32;
 using FennoBex.Windows.Utilties;
@@ -82,10 +81,6 @@ namespace CyleNo.WinApp
 
             var profile = WorkContext.ResolveUserProfile(client);
             _logger.Info("Signed in as " + profile.Item1);
-            using (var key = Registry.CurrentUser.CreateSubKey(Configurations.Instance.SystemRegKeyRoot))
-            {
-                key.SetValue("CurrentCyleNoUser", HttpUtility.UrlEncode(profile.Item1));
-            }
 
             var workContext = new WorkContext(profile.Item1, profile.Item2, profile.Item3, profile.Item4);
             workContext.ResolveUserGroup(client);
@@ -93,6 +88,10 @@ namespace CyleNo.WinApp
             workContext.BuildSession(client);
 
             var session = workContext.SessionContext;
+            using (var key = Registry.CurrentUser.CreateSubKey(Configurations.Instance.SystemRegKeyRoot))
+            {
+                key.SetValue("CurrentCyleNoUser", session.LifeTimeContext.UserID);
+            }
             session.InstanceContext.LoadRevisionsFromDisk();
             session.InitServerStatus();
             session.InstanceContext.SyncActivityService.init();

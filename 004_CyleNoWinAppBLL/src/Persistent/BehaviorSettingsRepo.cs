@@ -1,7 +1,8 @@
 namespace CyleNo.WinApp.BLL.Persistent
 {
     /// <summary>
-    /// The one behavior settings store, handed out by RepositoryTableFactory.
+    /// The behavior settings store RepositoryTableFactory hands out; nothing in the client reads
+    /// or writes a behavior setting through it yet, so it holds nothing.
     /// </summary>
     public class BehaviorSettingsRepo : IBehaviorSettingsRepo
     {

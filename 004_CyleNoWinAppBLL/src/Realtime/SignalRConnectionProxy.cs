@@ -15,13 +15,13 @@ namespace CyleNo.WinApp.BLL.Realtime
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(SignalRConnectionProxy));
 
-        public const string HubName = "NotificationHub";
+        private const string HubName = "NotificationHub";
 
-        public const string SubscribeMethod = "Subscribe";
+        private const string SubscribeMethod = "Subscribe";
 
-        public const string UnsubscribeMethod = "Unsubscribe";
+        private const string UnsubscribeMethod = "Unsubscribe";
 
-        public const string NotifyCallback = "notify";
+        private const string NotifyCallback = "notify";
 
         private readonly HubConnection _connection;
 
