@@ -69,8 +69,9 @@ namespace CyleNo.WinApp
         }
 
         /// <summary>
-        /// Signs in and runs the session as flows-004 §1 orders it; null, with the reason, when
-        /// the sign-in is refused.
+        /// Signs in and runs the session: profile, WorkContext, groups, root metadata and session;
+        /// then the saved revisions, the server's status, the activity list and the scan of offline
+        /// changes before the session starts. Null, with the reason, when the sign-in is refused.
         /// </summary>
         public static WorkContext SignInAndStart(string email, string password, out string error)
         {

@@ -1,3 +1,5 @@
+// Part of the stand-in for the CyleNo cloud server: the one account's store (tree, revisions, trash,
+// change feed, uploads, share links, profile and groups) kept in the data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;

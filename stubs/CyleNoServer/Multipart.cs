@@ -1,3 +1,4 @@
+// Part of the stand-in for the CyleNo cloud server: reads the client's multipart uploads.
 using System;
 using System.Collections.Generic;
 using System.Text;

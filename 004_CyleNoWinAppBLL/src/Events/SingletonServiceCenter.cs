@@ -46,6 +46,7 @@ namespace CyleNo.WinApp.BLL.Events
             // The message is built in a lambda, so ToString runs only when debug logging is
             // enabled.
             ZeroPenaltyLogger.ZPDebug(_logger, () => "Propagate an event: " + obj.ToString());
+            this._lastEvent = obj;
             ActivityEventArgs args = new ActivityEventArgs(obj);
             this.OnNewActivity(args);
 
