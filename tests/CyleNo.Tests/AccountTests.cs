@@ -47,17 +47,23 @@ namespace CyleNo.Tests
                 var metrics = context.SyncMetric;
                 Assert.Equal(new long[] { 2048, 5, 1, 0 }, new long[] { metrics.PlanCapacity, metrics.UsageAmount, metrics.ServerFileCounter, metrics.ServerFolderCounter });
 
-                session.Store.Make(session.Store.Root().Hash, "docs", true);
-                session.Store.CapacityInGig = 1;
-                session.Store.Plan = "Small";
-                context.StartPollerEvent.Set();
-                ClientSession.WaitUntil(() => Count("User plan has been updated to Small") == 1 && metrics.PlanCapacity != 2048 && metrics.ServerFolderCounter == 1);
+                // A poll reads the capacity and the plan in two requests, so the plan changes only
+                // once a poll that began after the capacity changed has ended: its new folder shows it.
+                Action<int, string, int> changePlan = (capacity, plan, folders) =>
+                {
+                    session.Store.CapacityInGig = capacity;
+                    session.Store.Make(session.Store.Root().Hash, plan, true);
+                    context.StartPollerEvent.Set();
+                    ClientSession.WaitUntil(() => metrics.ServerFolderCounter == folders);
+                    session.Store.Plan = plan;
+                    context.StartPollerEvent.Set();
+                };
+                changePlan(1, "Small", 1);
+                ClientSession.WaitUntil(() => Count("User plan has been updated to Small") == 1 && metrics.PlanCapacity != 2048);
                 Assert.Equal(1024, metrics.PlanCapacity);
                 Assert.False(metrics.IsStorageFull);
 
-                session.Store.CapacityInGig = 0;
-                session.Store.Plan = "Closed";
-                context.StartPollerEvent.Set();
+                changePlan(0, "Closed", 2);
                 ClientSession.WaitUntil(() => Count("User plan has been updated to Closed") == 1 && metrics.PlanCapacity == 0);
                 Assert.True(metrics.IsStorageFull);
             }
@@ -134,10 +140,12 @@ namespace CyleNo.Tests
                 Func<ObjectProperties, bool> isIt = x => x.Name == "act.txt";
                 ClientSession.WaitUntil(() => session.Work.SessionContext.InstanceContext.SyncActivityService.ActivityQueue.Cast<ObjectProperties>().Any(isIt));
                 ClientSession.WaitUntil(() => { lock (States) return States.LastOrDefault() is Active; });
+                WorkContext.AppStatusService.Enqueue(AppStateFactory.CreateActiveState(1));
                 lock (States)
                 {
                     Assert.Contains(States, x => x is Syncing && ((Syncing)x).RemainingDownload > 0);
                     Assert.True(((Active)States.Last()).Total > 0);
+                    Assert.DoesNotContain(States.Skip(1).Zip(States, (next, previous) => next.Equals(previous)), x => x);
                 }
                 Assert.Contains("act.txt", File.ReadAllText(session.Work.SessionContext.FileSystemContext.UserActivityFileFullPath));
 

@@ -2,6 +2,7 @@ using log4net;
 using CyleNo.WinApp.BLL.Utilities;
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
 
 namespace CyleNo.WinApp.BLL.Events
 {
@@ -31,8 +32,9 @@ namespace CyleNo.WinApp.BLL.Events
 
         /// <summary>
         /// No item is stored: this class only forwards events, and a value equal to _lastEvent is
-        /// dropped. It always returns true.
+        /// dropped. It always returns true. Calls from several threads run one at a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override bool Enqueue(T obj)
         {
             bool retVal = true;
