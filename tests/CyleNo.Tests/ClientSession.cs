@@ -130,9 +130,27 @@ namespace CyleNo.Tests
             if (Work != null)
                 Stop();
             Server.Stop();
-            Directory.Delete(_data, true);
-            if (Directory.Exists(UserFolder))
-                Directory.Delete(UserFolder, true);
+            DeleteFolder(_data);
+            DeleteFolder(UserFolder);
+        }
+
+        /// <summary>
+        /// Stop wakes the session threads without joining them, so one may still write a meta file
+        /// while the folder is deleted: the delete is tried again after a short wait.
+        /// </summary>
+        private static void DeleteFolder(string path)
+        {
+            for (int attempt = 1; Directory.Exists(path); attempt++)
+            {
+                try
+                {
+                    Directory.Delete(path, true);
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(500);
+                }
+            }
         }
     }
 }
