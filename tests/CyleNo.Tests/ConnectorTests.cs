@@ -66,6 +66,13 @@ namespace CyleNo.Tests
 
             Assert.Equal(new[] { "a", "b" }, u.Added.Select(x => x.Name));
             Assert.Equal(new[] { "c" }, u.Failures);
+
+            var m = (ModifyItemResponse)new ModifyItemResponse { Succeeded = new List<string> { "e" } }
+                .Union(new ModifyItemResponse { Succeeded = new List<string> { "d" } });
+            var r = (RemoveItemResponse)new RemoveItemResponse { Removed = new List<string> { "g" } }
+                .Union(new RemoveItemResponse { Removed = new List<string> { "f" } });
+            Assert.Equal(new[] { "d", "e" }, m.Succeeded);
+            Assert.Equal(new[] { "f", "g" }, r.Removed);
         }
 
         [Fact]

@@ -72,6 +72,13 @@ namespace CyleNo.Tests
             Assert.Equal(-1, tree.ChildrenCount(new Node(4, TreeNodeCategory.File)));
             Assert.Same(root, tree.GetParent(3));
             Assert.Null(tree.GetParent(1));
+
+            var c = new Node(5, TreeNodeCategory.File);
+            var toC = new Edge(12, b, c);
+            Record.Exception(() => tree.AddEdge(toC));
+            tree.AddVertex(c);
+            Assert.True(tree.AddEdge(toC));
+            Assert.Same(b, tree.GetParent(5));
         }
 
         [Fact]

@@ -379,9 +379,8 @@ namespace CyleNo.Connector.Model
         /// <returns>A string that represents the instance of FileModel</returns>
         public override string ToString()
         {
-            // ModifiedTimeStamp is passed as a DateTime tick count, so the date printed here is
-            // near year 1 rather than the Unix time.
-            return "name: " + Name + ", hash: " + Hash + ", phash: " + ParentHash + ", ts : " + new DateTime(ModifiedTimeStamp, DateTimeKind.Utc).ToString();
+            // ModifiedTimeStamp holds seconds since the Unix epoch.
+            return "name: " + Name + ", hash: " + Hash + ", phash: " + ParentHash + ", ts : " + new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(ModifiedTimeStamp).ToString();
         }
         #endregion
 

@@ -20,14 +20,27 @@ namespace CyleNo.Connector.Response
         #region Implementation of IResponse
         public override void Accept(IResponseVisitor vistor)
         {
-            // Replaced with remapped names (id 0) before the base remaps failure names. Union is
-            // inherited, so Removed is not merged.
+            // Replaced with remapped names (id 0) before the base remaps failure names.
             this.Removed = this.Removed.Select(x => vistor.Apply(x, 0)).ToList();
             base.Accept(vistor);
         }
         public override void Accept(IResponseModelVisitor modelVisitor)
         {
             base.Accept(modelVisitor);
+        }
+        /// <summary>
+        /// aggregator must be a RemoveItemResponse. This response's names go after the aggregator's.
+        /// </summary>
+        public override IResponse Union(IResponse aggregator)
+        {
+            var a = aggregator as RemoveItemResponse;
+
+            foreach (var name in this.Removed)
+            {
+                a.Removed.Add(name);
+            }
+
+            return base.Union(aggregator);
         }
         #endregion
     }

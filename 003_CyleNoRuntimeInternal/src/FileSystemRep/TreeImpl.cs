@@ -25,9 +25,17 @@ namespace CyleNo.Runtime.Internal.FileSystemRep
             }
 
             // The flag is set before the base add so any re-entrant add of the same edge stops at
-            // the check above.
+            // the check above; it is cleared again when the base add fails or throws.
             e.InTree = true;
-            return base.AddEdge(e);
+            try
+            {
+                return e.InTree = base.AddEdge(e);
+            }
+            catch
+            {
+                e.InTree = false;
+                throw;
+            }
         }
 
         /// <summary>

@@ -13,12 +13,11 @@ namespace CyleNo.Runtime.Internal.Features.Media
         /// search will go horizontally if the values of Longitude and Latitude are both below than Double.MaxValue
         /// Otherwise, it will go vertically.
         /// </summary>
-        public long Longitude { get; set; }
+        public double Longitude { get; set; }
         /// <summary>
-        /// Both coordinates are longs while media metadata stores them as doubles, so values are
-        /// whole numbers here.
+        /// Degrees, as doubles like the coordinates in the media metadata.
         /// </summary>
-        public long latitude { get; set; }
+        public double latitude { get; set; }
         //meter
         public int Diameter { get; set; }
         public bool IsDescending { get; set; }
