@@ -17,8 +17,8 @@ namespace CyleNoExtensions
             InitializeComponent();
             _defaultNotifyIcon = new System.Drawing.Icon("icon.ico");
             components = new System.ComponentModel.Container();
-            // The icon is owned by components, so Dispose below releases it together with the
-            // form.
+            // The NotifyIcon is owned by components, so Dispose below releases it together with the
+            // form; the loaded icon is disposed beside it.
             notification = new NotifyIcon(components);
         }
 
@@ -26,7 +26,8 @@ namespace CyleNoExtensions
         {
             notification.BalloonTipText = message;
             notification.Icon = _defaultNotifyIcon;
-            // The balloon is asked to show for 3500 ms; the icon is never set Visible here.
+            // The balloon is asked to show for 3500 ms, once the icon is in the tray.
+            notification.Visible = true;
             notification.ShowBalloonTip(3500);
         }
 
@@ -37,6 +38,7 @@ namespace CyleNoExtensions
             if (disposing && (components != null))
             {
                 components.Dispose();
+                _defaultNotifyIcon.Dispose();
             }
             base.Dispose(disposing);
         }

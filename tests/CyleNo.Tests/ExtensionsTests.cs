@@ -19,6 +19,8 @@ namespace CyleNo.Tests
                 form.Show();
                 form.ShowNotification("Copied.");
                 Assert.NotNull(form.Icon);
+                var tray = (System.Windows.Forms.NotifyIcon)typeof(Form).GetField("notification", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.True(tray.Visible);
             }
         }
 
