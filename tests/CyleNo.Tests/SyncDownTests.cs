@@ -137,9 +137,10 @@ namespace CyleNo.Tests
                 Directory.CreateDirectory(Path.Combine(session.Root, "offdir", "deep"));
                 File.WriteAllBytes(Path.Combine(session.Root, "offdir", "deep", "in.txt"), new byte[] { 5 });
 
-                // The folder monitor reaches one level further every 30 s.
+                // The start's scan walks every folder; the folder monitor alone would reach one
+                // level further every 30 s.
                 session.Start();
-                ClientSession.WaitUntil(() => Uploaded(session, "/cyleno/off.txt", 4) && Uploaded(session, "/cyleno/offdir/deep/in.txt", 5), 110);
+                ClientSession.WaitUntil(() => Uploaded(session, "/cyleno/off.txt", 4) && Uploaded(session, "/cyleno/offdir/deep/in.txt", 5), 25);
             }
         }
     }

@@ -13,7 +13,7 @@ using System.Timers;
 namespace CyleNo.WinApp.BLL.EventHandlers
 {
     /// <summary>
-    /// A debounce entry keyed by the hash of its full path.
+    /// A debounce entry keyed by its full path.
     /// </summary>
     public class Payload
     {
@@ -39,8 +39,6 @@ namespace CyleNo.WinApp.BLL.EventHandlers
             private set
             {
                 this._fullPath = value;
-                // The key is the string hash of the path, so two different paths with the same
-                // hash share a single entry.
                 this._hashCode = this._fullPath.GetHashCode();
             }
         }
@@ -62,14 +60,14 @@ namespace CyleNo.WinApp.BLL.EventHandlers
     public class WatchMediumService
         : ServiceCenter<Payload>
     {
-        private readonly ConcurrentDictionary<int, Payload> _typeSafeRep;
+        private readonly ConcurrentDictionary<string, Payload> _typeSafeRep;
         private readonly System.Timers.Timer _timer;
         private readonly UserFileSystemContext _fileSystemContext;
 
         public WatchMediumService(UserFileSystemContext fileSystemContext)
             : base()
         {
-            this._typeSafeRep = new ConcurrentDictionary<int, Payload>();
+            this._typeSafeRep = new ConcurrentDictionary<string, Payload>();
             this._rep = _typeSafeRep;
             // Checked every 30 seconds; an entry quiet for more than a minute is released, so an
             // entry waits between 60 and about 90 seconds.
@@ -89,19 +87,20 @@ namespace CyleNo.WinApp.BLL.EventHandlers
         public override bool Enqueue(Payload obj)
         {
             bool retVal = false;
+            Payload known;
 
             // The check and the add are not atomic; if another thread adds the key in between,
             // TryAdd returns false.
-            if (this._typeSafeRep.ContainsKey(obj.HashCode))
+            if (this._typeSafeRep.TryGetValue(obj.FullPath, out known))
             {
                 // no need to do anything because the key has already existed
-                this._typeSafeRep[obj.HashCode].LastUpdatedOn = obj.LastUpdatedOn;
+                known.LastUpdatedOn = obj.LastUpdatedOn;
                 // about to update the time
                 retVal = true;
             }
             else
             {
-                retVal = this._typeSafeRep.TryAdd(obj.HashCode, obj);
+                retVal = this._typeSafeRep.TryAdd(obj.FullPath, obj);
             }
 
             return retVal;
@@ -133,11 +132,11 @@ namespace CyleNo.WinApp.BLL.EventHandlers
         {
             DateTime now = DateTime.Now;
             // Need another List to avoid collection-change-while-iteration issue
-            List<int> markedHashValues = new List<int>();
+            List<string> markedHashValues = new List<string>();
             // Popup the items whose time stamps are more than a minute old
-            foreach (System.Collections.Generic.KeyValuePair<int, Payload> pair in this._typeSafeRep)
+            foreach (System.Collections.Generic.KeyValuePair<string, Payload> pair in this._typeSafeRep)
             {
-                int key = pair.Key;
+                string key = pair.Key;
                 Payload payload = pair.Value;
                 // An entry is released only after a full minute with no further events.
                 if (now - payload.LastUpdatedOn > new TimeSpan(0, 1, 0))

@@ -52,12 +52,11 @@ namespace CyleNo.WinApp.BLL.Integrity
             // Stored in a field instead of passed along, so ScanSingleFolder keeps its public
             // signature.
             _reverseCheck = reverseCheck;
-            // Starts at the user's sync root with recursive set to false, so only the root
-            // folder's direct entries are checked.
+            // Starts at the user's sync root and walks every folder below it.
             return ScanSingleFolder(
                 _fileSystemContext.UserCylenoRootFolder,
                 worker,
-                false,
+                true,
                 checkTaskRedundancy
                 );
         }
@@ -225,6 +224,7 @@ namespace CyleNo.WinApp.BLL.Integrity
             {
                 string subDirName = Path.GetFileName(dir);
                 fileOrDirNames.Add(subDirName);
+                directoryNames.Add(dir);
 
                 // Check N Add Issue 
                 var foundMetaData = metadataList.Where(
@@ -297,15 +297,15 @@ namespace CyleNo.WinApp.BLL.Integrity
                 }
             }
 
-            // Reverse check: a metadata entry whose name was not seen on disk is removed from this
-            // folder's repo.
+            // Reverse check: a metadata entry whose name was not seen on disk, in any letter case
+            // as in the passes above, is removed from this folder's repo.
             if (_reverseCheck)
             {
                 //Check whether metadata name matches or not
                 //And determine whether the metadata need delete or not
                 foreach (SyncMetadata metadata in metadataList)
                 {
-                    if (!fileOrDirNames.Contains(metadata.Name))
+                    if (!fileOrDirNames.Contains(metadata.Name, StringComparer.CurrentCultureIgnoreCase))
                     {
                         // The empty action means nothing runs before the delete.
                         metadata.RemoveFromRepo(metaRepoId, () => { });
