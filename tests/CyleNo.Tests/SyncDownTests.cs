@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CyleNo.WinApp.BLL.BLLSetting;
+using CyleNo.WinApp.BLL.Extensions;
+using CyleNo.WinApp.BLL.Persistent;
+using CyleNo.WinApp.BLL.Repository;
 using CyleNo.WinApp.BLL.Users;
 using Xunit;
 
@@ -48,6 +51,13 @@ namespace CyleNo.Tests
                     && Holds(session, "docs/sub/b.bin", new byte[70000]) && Holds(session, "docs/empty.txt", new byte[0]));
                 ClientSession.WaitUntil(() => session.Work.SessionContext.InstanceContext.ServerRevision == session.Store.Revision);
                 Assert.Contains(">" + session.Store.Revision + "<", File.ReadAllText(Path.Combine(session.UserFolder, "meta", "syncstatus.xml")));
+
+                // A full download counts a file whose download is still pending as alive on the server.
+                var context = session.Work.SessionContext.FileSystemContext;
+                var repo = RepositoryTableFactory.CreateOrGetObjectRepositoryTable();
+                repo.InsertObjectProperties(context.UserRemoteTaskPropertiesFileFullPath, session.Find("/cyleno/top.txt").MakeProperties(context));
+                session.Work.SessionContext.Command.DownloadEntireSystem();
+                Assert.DoesNotContain(repo.LoadObjectProperties<ObjectProperties>(context.UserRemoteTaskPropertiesFileFullPath), x => x.State == ObjectState.RemotelyDeleted);
             }
         }
 

@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using CyleNo.Connector.Model;
+using CyleNo.SDK;
+using CyleNo.WinApp.BLL.Operations;
 using Xunit;
 
 namespace CyleNo.Tests
@@ -29,6 +36,78 @@ namespace CyleNo.Tests
         {
             using (var process = Process.Start(new ProcessStartInfo(command, string.Join(" ", args.Select(x => "\"" + x + "\""))) { UseShellExecute = false }))
                 process.WaitForExit();
+        }
+
+        /// <summary>
+        /// Sends the bytes through an uploader to a listener in the server's place, which keeps each
+        /// request's content type, Content-Range and body and answers with transfer id "x".
+        /// </summary>
+        private static List<Tuple<string, string, string>> Transfer(byte[] bytes, bool second, out string successId)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Environments.FILESYS_HOST_URL = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var received = new List<Tuple<string, string, string>>();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(Environments.FILESYS_HOST_URL + "/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        var body = new MemoryStream();
+                        context.Request.InputStream.CopyTo(body);
+                        received.Add(Tuple.Create(context.Request.ContentType, context.Request.Headers["Content-Range"], Encoding.GetEncoding(28591).GetString(body.ToArray())));
+                        var answer = Bytes("{\"files\":[{\"name\":\"x\"}]}");
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
+
+            var path = Path.GetTempFileName();
+            File.WriteAllBytes(path, bytes);
+            using (var fs = File.OpenRead(path))
+            {
+                var fields = new NameValueCollection { { "target", "w0_1" } };
+                if (second)
+                {
+                    var transfer = new FileTransferV2(new FileInfo(path), fs, fields, new OAuth("id", "secret"));
+                    transfer.Start();
+                    successId = transfer.SuccessId;
+                }
+                else
+                {
+                    var transfer = new FileTransfer(new FileInfo(path), fs, fields, new OAuth("id", "secret"));
+                    transfer.Start();
+                    successId = transfer.SuccessId;
+                }
+            }
+            listener.Stop();
+            File.Delete(path);
+            return received;
+        }
+
+        [Fact]
+        public void UploadersSendClosedBodiesInclusiveRangesAndEmptyFiles()
+        {
+            string id;
+            var small = Transfer(Bytes("ABC"), false, out id).Single();
+            var boundary = small.Item1.Substring(small.Item1.IndexOf("boundary=") + 9);
+            Assert.EndsWith("\r\nContent-Type: application/octet-stream\r\n\r\nABC\r\n--" + boundary + "--\r\n", small.Item3);
+
+            Assert.Equal(new[] { "bytes 0-20971519/20971521", "bytes 20971520-20971520/20971521" },
+                Transfer(new byte[20971521], false, out id).Select(x => x.Item2));
+
+            Transfer(new byte[0], true, out id);
+            Assert.Equal("x", id);
         }
 
         [Fact]

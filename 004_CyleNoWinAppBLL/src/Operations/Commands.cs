@@ -154,6 +154,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 // continues from that page rather than from a locally counted value.
                 currentPageNum = scrapeResult.Item1; //We need to know which page we are on
                 var childrenNum = scrapeResult.Item2;
+                downloadedFileNum = 0;
                 // A negative child count is treated as a malformed response and aborts the walk.
                 if (childrenNum < 0)
                 {
@@ -188,17 +189,17 @@ namespace CyleNo.WinApp.BLL.Operations
                         {
                             var isFile = childModel is FileModel;
 
+                            // Ids are collected even for children that need no new task, because
+                            // the delete pass below uses this set to decide which local records
+                            // are still alive on the server.
+                            liveContentOnServer.Add(childModel.Id);
+
                             // When checkTaskRedundancy is set, a child that already has a pending
-                            // RemotelyAdded task with the same hash is skipped entirely, including
-                            // from liveContentOnServer.
+                            // RemotelyAdded task with the same hash gets no second task.
                             if (!checkTaskRedundancy || !remoteTaskPropertiesDb
                                 .Any(w => w.IsEqualToRemoteProperties(childModel.Hash,
                                     ObjectState.RemotelyAdded, !isFile)))
                             {
-                                // Ids are collected even for children that need no new task,
-                                // because the delete pass below uses this set to decide which
-                                // local records are still alive on the server.
-                                liveContentOnServer.Add(childModel.Id);
                                 var repo = repositedMetadata.FirstOrDefault(x => x.GlobalHash == childModel.Hash);
                                 if (repo == null)
                                 {

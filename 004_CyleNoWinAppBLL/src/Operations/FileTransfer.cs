@@ -32,12 +32,10 @@ namespace CyleNo.WinApp.BLL.Operations
         private readonly string boundary;
         private readonly bool enableChunk;
         private readonly byte[] boundaryBytes;
+        private readonly byte[] closingBytes;
         private readonly byte[] contentPropBytes;
         private readonly System.Collections.Generic.List<byte> formDataBytes;
-        /// <summary>
-        /// fileCursor is an int, so positions past 2 GB overflow.
-        /// </summary>
-        private int fileCursor;
+        private long fileCursor;
         private bool isGoodState;
         private long chunkTransferSize;
 
@@ -56,13 +54,12 @@ namespace CyleNo.WinApp.BLL.Operations
             fileUid = Guid.NewGuid().ToString();
             enableChunk = _fileInfo.Length > chunkSize;
             boundary = "----------------------------" + DateTime.Now.Ticks.ToString("x");
-            // The same CRLF, "--", boundary, CRLF sequence is written both before the file part
-            // and after the data.
+            // The CRLF, "--", boundary, CRLF sequence is written before the file part; the closing
+            // delimiter, with "--" after the boundary, ends the body after the data.
             boundaryBytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+            closingBytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
             
-            // The line after the first CRLF starts with a space before Content-Type, and the bytes
-            // are sent exactly as written.
-            var contentPropFormat = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\n Content-Type: application/octet-stream\r\n\r\n", "uplTheFile", fileUid);
+            var contentPropFormat = string.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", "uplTheFile", fileUid);
             contentPropBytes = System.Text.Encoding.UTF8.GetBytes(contentPropFormat);
             formDataBytes = new System.Collections.Generic.List<byte>();
             string data = "\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"{0}\";\r\n\r\n{1}";
@@ -97,16 +94,15 @@ namespace CyleNo.WinApp.BLL.Operations
 
                 if (enableChunk)
                 {
-                    // This end value is exclusive (cursor + size), unlike the inclusive end
-                    // FileTransferV2 sends.
+                    // The end value is inclusive, as FileTransferV2 sends it.
                     var contentRange = string.Format("bytes {0}-{1}/{2}", fileCursor,
-                       chunkTransferSize + fileCursor, _fileInfo.Length);
+                       chunkTransferSize + fileCursor - 1, _fileInfo.Length);
                     webRequest.Headers["Content-Range"] = contentRange;
                 }
 
-                // The declared length counts two boundaries, the form fields and the file data,
-                // but not contentPropBytes.
-                webRequest.ContentLength = 2 * boundaryBytes.Length + formDataBytes.Count + chunkTransferSize;
+                // The declared length counts the boundary, the closing delimiter, the form fields,
+                // the file part's header and the file data.
+                webRequest.ContentLength = boundaryBytes.Length + closingBytes.Length + formDataBytes.Count + contentPropBytes.Length + chunkTransferSize;
                 
                 
                 // The event must be reset before the request starts; otherwise WaitOne could
@@ -155,7 +151,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         tempTotal += bytesRead;
                         _fileStream.Seek(fileCursor, SeekOrigin.Begin);
                     }
-                    requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+                    requestStream.Write(closingBytes, 0, closingBytes.Length);
                     requestStream.Close();
                 }
                 webRequest.BeginGetResponse(new AsyncCallback(GetResponseCallback), webRequest);

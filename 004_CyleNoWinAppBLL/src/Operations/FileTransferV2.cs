@@ -48,7 +48,7 @@ namespace CyleNo.WinApp.BLL.Operations
             _oauth = oauth;
             fileUid = Guid.NewGuid().ToString();
             // A file of exactly 20971520 bytes or less goes in one request without Content-Range;
-            // a 0-byte file sends nothing, since Start's loop never runs.
+            // a 0-byte file goes as one empty part.
             enableChunk = _fileInfo.Length > chunkSize;
             // The boundary comes from the current tick count in hex, so two transfers created in
             // the same tick share a boundary string.
@@ -168,10 +168,10 @@ namespace CyleNo.WinApp.BLL.Operations
                 fileCursor = 0;
                 isGoodState = true;
                 _fileStream.Seek(0, SeekOrigin.Begin);
-                while (fileCursor < _fileInfo.Length && isGoodState)
+                do
                 {
                     await TransferChunk();
-                }
+                } while (fileCursor < _fileInfo.Length && isGoodState);
             }).Wait();
         }
        
