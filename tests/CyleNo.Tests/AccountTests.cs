@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CyleNo.Connector.Request;
 using CyleNo.Connector.Model;
 using CyleNo.WinApp.BLL.Events;
@@ -90,6 +91,15 @@ namespace CyleNo.Tests
                 ClientSession.WaitUntil(() => context.InstanceContext.ServerRevision == session.Store.Revision);
                 Assert.Equal(new[] { "You have joined group beta", "You have left group alpha" }, Seen);
                 Assert.Equal(new[] { 8 }, context.FileSystemContext.GroupMetadata.Select(x => x.Id));
+
+                // The group and share-link revisions are set on different threads at once.
+                var instance = context.InstanceContext;
+                var setters = new[]
+                {
+                    Task.Run(() => { for (var i = 0; i < 100; i++) instance.GroupRevision = instance.GroupRevision + 1; }),
+                    Task.Run(() => { for (var i = 0; i < 100; i++) instance.SharelinkRevision = instance.SharelinkRevision + 1; })
+                };
+                Assert.True(Task.WaitAll(setters, 30000));
             }
         }
 

@@ -115,12 +115,16 @@ namespace CyleNo.WinApp.BLL.Operations
             var hash = ContentHash.GenerateFileContentHash(candidate);
             var modifiedTime = ContentHash.RetrieveFileTimeStamp(candidate);
 
+            var oldName = tmpName + Configurations.Instance.SystemTmpExtension;
+
             try
                 {
-                // The existing target is removed before the candidate is moved into its place.
-                DeleteJustFile(input.TargetFullPath);
+                // The existing target is moved aside before the candidate is moved into its place,
+                // and deleted once the candidate is there.
+                File.Move(input.TargetFullPath, oldName);
                 File.Move(candidate, tmpName);
                 File.Move(tmpName, input.TargetFullPath);
+                File.Delete(oldName);
                 input.TargetMetadata.Update(modifiedTime, input.TaskProp.BlobId, hash, input.TaskProp.Size);
                 input.TargetMetadata.UpdateInRepo(input.MetadataRepoId, () => { });
                 syncMetadata = input.TargetMetadata;
@@ -132,6 +136,10 @@ namespace CyleNo.WinApp.BLL.Operations
                 if (File.Exists(tmpName))
                     {
                     File.Move(tmpName, candidate);
+                    }
+                if (File.Exists(oldName) && !File.Exists(input.TargetFullPath))
+                    {
+                    File.Move(oldName, input.TargetFullPath);
                     }
                 ZeroPenaltyLogger.ZPError(_logger, e);
                 }
@@ -154,8 +162,8 @@ namespace CyleNo.WinApp.BLL.Operations
                 {
                 if (File.Exists(tmpName))
                     {
-                    // rollback
-                    File.Delete(tmpName);
+                    // rollback: the file goes back to its name
+                    File.Move(tmpName, input.TargetFullPath);
                     }
                 ZeroPenaltyLogger.ZPError(_logger, e);
                 }

@@ -1517,9 +1517,11 @@ namespace CyleNo.WinApp.BLL.Operations
             catch (Exception ex)
             {
                 this._logger.Error(ex);
-                if (File.Exists(candidateFullPathTmp))
+                // The temporary file may hold the only copy, so it goes back to its first name, or
+                // stays where it is when that name is taken again.
+                if (File.Exists(candidateFullPathTmp) && !File.Exists(fullpath))
                 {
-                    File.Delete(candidateFullPathTmp);
+                    File.Move(candidateFullPathTmp, fullpath);
                 }
             }
 
@@ -2198,13 +2200,15 @@ namespace CyleNo.WinApp.BLL.Operations
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                result = TaskProcessingNextStep.PurgeTask;
+                // A failure, such as an IO or network error, is logged and the task is tried again.
+                _logger.Error(ex);
+                result = TaskProcessingNextStep.ScheduleAgain;
             }
             finally
             {
-                // Every path through the try ends here, including the purge forced by the catch.
+                // Every path through the try ends here, including the retry set by the catch.
                 // This switch is the one place where a task's result turns into a change in the
                 // task store.
                 switch (result)

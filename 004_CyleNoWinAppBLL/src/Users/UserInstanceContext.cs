@@ -204,9 +204,6 @@ namespace CyleNo.WinApp.BLL.Users
                     if (_sharelinkRevision != value)
                     {
                         _sharelinkRevision = value;
-                        // The sharelink and group revisions each have their own lock, but every
-                        // setter calls SerializeRevisions. Concurrent setters under different
-                        // locks can therefore write the status file at the same time.
                         SerializeRevisions();
                     }
                 }
@@ -294,9 +291,11 @@ namespace CyleNo.WinApp.BLL.Users
         /// <param name="fileSystemContext"></param>
         internal UserInstanceContext(UserFileSystemContext fileSystemContext, UserSyncMetrics syncMetrics)
         {
+            // One lock guards all four revisions: each setter reads the others while it writes
+            // the status file, so separate locks could wait on each other for ever.
             _revisionLock = new object();
-            _groupRevisionLock = new object();
-            _sharelinkRevisionLock = new object();
+            _groupRevisionLock = _revisionLock;
+            _sharelinkRevisionLock = _revisionLock;
             _fileSystemContext = fileSystemContext;
             _syncActivityService = new SyncActivityService(_fileSystemContext);
             _safeFileMethods = new SafeFileMethods(_fileSystemContext);
