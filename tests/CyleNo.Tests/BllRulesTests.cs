@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using CyleNo.WinApp.BLL;
 using CyleNo.WinApp.BLL.Policy;
 using CyleNo.WinApp.BLL.Users;
@@ -40,6 +41,24 @@ namespace CyleNo.Tests
 
             Assert.Equal(5, loaded.LocalRevision);
             Assert.Equal(7, loaded.ServerRevision);
+
+            // The group and share-link revisions are set on different threads at once.
+            var setters = new[]
+            {
+                Task.Run(() => { for (var i = 1; i <= 100; i++) loaded.GroupRevision = i; }),
+                Task.Run(() => { for (var i = 1; i <= 100; i++) loaded.SharelinkRevision = i; })
+            };
+            Assert.True(Task.WaitAll(setters, 30000));
+        }
+
+        [Fact]
+        public void LockLatticePassesACallbackFailureOn()
+        {
+            var dir = NewTempDir();
+            var lattice = new LockLattice();
+
+            Assert.Throws<IOException>(() => lattice.RunWithLock(Path.Combine(dir, "a.txt"), 1, () => { throw new IOException(); }));
+            Assert.Throws<IOException>(() => lattice.RunWithLock(Path.Combine(dir, "a.txt"), Path.Combine(dir, "b.txt"), 1, () => { throw new IOException(); }));
         }
 
         [Fact]

@@ -190,10 +190,9 @@ namespace CyleNo.WinApp.BLL.Users
                 var quotaLimitInGigInt = 2;
 
                 capacityInGig = (string) planDetails["capacityInGig"];
-                // On a non-numeric value TryParse sets the out value to 0, so the limit becomes 0
-                // MB rather than the 2 GB default set above.
-                int.TryParse(capacityInGig, out quotaLimitInGigInt);
-                quataLimitInMB = quotaLimitInGigInt*1024;
+                // A missing or non-numeric value keeps the 2 GB default set above.
+                if (int.TryParse(capacityInGig, out quotaLimitInGigInt))
+                    quataLimitInMB = quotaLimitInGigInt*1024;
 
                 var planName = (string) planExtension["plan"];
 
@@ -267,15 +266,18 @@ namespace CyleNo.WinApp.BLL.Users
            
             Task.Run(() =>
             {
-                if (onNotyConnectionClosed != null)
+                // Read once, as another thread may clear the handler in between.
+                var closed = onNotyConnectionClosed;
+                if (closed != null)
                 {
-                    onNotyConnectionClosed();
+                    closed();
                 }
                 var proxy = new SignalRConnectionProxy(SDK.Environments.FILESYS_API_ENDPOINT, Client.OAuth.AccessToken, () =>
                 {
-                    if (onNotyConnectionClosed != null)
+                    var closed = onNotyConnectionClosed;
+                    if (closed != null)
                     {
-                        onNotyConnectionClosed();
+                        closed();
                     }
                 });
                 proxy.Start(() =>
@@ -307,9 +309,11 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Task.Run(() =>
             {
-                if (onNotyConnectionClosed != null)
+                // Read once, as another thread may clear the handler in between.
+                var closed = onNotyConnectionClosed;
+                if (closed != null)
                 {
-                    onNotyConnectionClosed();
+                    closed();
                 }
             });
           

@@ -183,19 +183,19 @@ namespace CyleNo.WinApp.BLL.Users
 
         {
             int order = 0;
-            // Integer division truncates, so "0.##" never shows decimals. 1536 MB prints "1 GB",
-            // and values past TB stay in TB.
-            while (len >= 1024 && order + 1 < FormatMBs_sizes.Length) {
+            // 1536 MB prints "1.5 GB", and values past TB stay in TB.
+            double size = len;
+            while (size >= 1024 && order + 1 < FormatMBs_sizes.Length) {
                 order++;
-                len = len/1024;
+                size = size/1024;
             }
 
-            return String.Format("{0:0.##} {1}", len, FormatMBs_sizes[order]);
+            return String.Format("{0:0.##} {1}", size, FormatMBs_sizes[order]);
         }
 
 
         /// <summary>
-        /// Input is in bytes. 5,000,000 becomes 4 MB after two truncating divisions.
+        /// Input is in bytes. 5,000,000 becomes 4.77 MB.
         /// </summary>
         static readonly String[] Format_sizes = { "B", "KB", "MB", "GB", "TB" };
         /// <summary>
@@ -207,13 +207,14 @@ namespace CyleNo.WinApp.BLL.Users
 
         {
             int order = 0;
-            while (len >= 1024 && order + 1 < Format_sizes.Length)
+            double size = len;
+            while (size >= 1024 && order + 1 < Format_sizes.Length)
             {
                 order++;
-                len = len/1024 ;
+                size = size/1024 ;
             }
 
-            return String.Format("{0:0.##} {1}", len, Format_sizes[order]);
+            return String.Format("{0:0.##} {1}", size, Format_sizes[order]);
         }
 
 
@@ -330,8 +331,8 @@ namespace CyleNo.WinApp.BLL.Users
             lock (_locker)
             {
                 // The monitor lock is re-entrant, so calling the locking getters here does not
-                // deadlock. The server value is in MB, while local usage comes from a byte total.
-                return UsageAmount - LocalUsageAmount;
+                // deadlock. The server value is in MB, so the local byte total is taken in MB too.
+                return UsageAmount - LocalUsageAmount / (1024 * 1024);
             }
         }
 

@@ -81,6 +81,9 @@ namespace CyleNo.WinApp.BLL.Utilities
             masterKey = Path.GetFullPath(masterKey).ToLowerInvariant();
 
             List<string> compoundLocks = new List<string>();
+            // The read locks taken, kept so that they are released without reading the shared
+            // dictionary outside _mutex.
+            var heldLocks = new Dictionary<string, Tuple<ReaderWriterLockSlim, Counter>>();
             Tuple <ReaderWriterLockSlim, Counter> locker = null;
             // Every Enter call below runs inside _mutex, so acquisition is serialised and one
             // blocked caller holds up the rest. Releases happen outside the mutex, which lets a
@@ -115,6 +118,7 @@ namespace CyleNo.WinApp.BLL.Utilities
                     // the same thread throws.
                     curLocker.Item1.EnterReadLock();
                     curLocker.Item2.Value++;
+                    heldLocks[item] = curLocker;
                     _logger.PrettyDebug("Acquired a read lock.", item, curLocker.Item2.Value.ToString());
                 }
 
@@ -129,13 +133,13 @@ namespace CyleNo.WinApp.BLL.Utilities
 
             try
             {
-                // Exceptions from the callback are logged and swallowed; the caller cannot tell
-                // that it failed.
+                // Exceptions from the callback are logged and passed on to the caller.
                 callback();
             }
             catch(Exception ex)
             {
                 _logger.ZPError(ex);
+                throw;
             }
             finally
             {
@@ -147,7 +151,7 @@ namespace CyleNo.WinApp.BLL.Utilities
                 compoundLocks.Reverse();
                 foreach (var item in compoundLocks)
                 {
-                    var curLocker = _readerWirterLocks[item];
+                    var curLocker = heldLocks[item];
                     _logger.PrettyDebug("Start to release a read lock.", item, curLocker.Item2.Value.ToString());
                     curLocker.Item1.ExitReadLock();
                     _logger.PrettyDebug("Release a read lock.", item);
@@ -162,7 +166,7 @@ namespace CyleNo.WinApp.BLL.Utilities
                     //Atomitcally update the read locks
                     foreach (var item in compoundLocks)
                     {
-                        var curLocker = _readerWirterLocks[item];
+                        var curLocker = heldLocks[item];
                         curLocker.Item2.Value--;
                     }
                 }
@@ -172,8 +176,11 @@ namespace CyleNo.WinApp.BLL.Utilities
         public void RunWithLock(string masterKey, string slaveKey, int minDirLength, Action callback)
         {
             masterKey = Path.GetFullPath(masterKey).ToLowerInvariant();
+            // Normalised before its ancestors are taken, as the master key is.
+            slaveKey = Path.GetFullPath(slaveKey).ToLowerInvariant();
 
             List<string> compoundLocks = new List<string>();
+            var heldLocks = new Dictionary<string, Tuple<ReaderWriterLockSlim, Counter>>();
             Tuple <ReaderWriterLockSlim, Counter> locker1 = null, locker2 = null;
             lock (_mutex)
             {
@@ -209,10 +216,9 @@ namespace CyleNo.WinApp.BLL.Utilities
                     _logger.PrettyDebug("Wait for a read lock.", item, curLocker.Item2.Value.ToString());
                     curLocker.Item1.EnterReadLock();
                     curLocker.Item2.Value++;
+                    heldLocks[item] = curLocker;
                     _logger.PrettyDebug("Acquired a read lock.", item, curLocker.Item2.Value.ToString());
                 }
-
-                slaveKey = Path.GetFullPath(slaveKey).ToLowerInvariant();
 
                 //Prevent from a deadlock
                 string key1, key2;
@@ -252,6 +258,7 @@ namespace CyleNo.WinApp.BLL.Utilities
             catch(Exception ex)
             {
                 _logger.ZPError(ex);
+                throw;
             }
             finally
             {
@@ -266,7 +273,7 @@ namespace CyleNo.WinApp.BLL.Utilities
                 compoundLocks.Reverse();
                 foreach (var item in compoundLocks)
                 {
-                    var curLocker = _readerWirterLocks[item];
+                    var curLocker = heldLocks[item];
                     _logger.PrettyDebug("Start to release a read lock.", item, curLocker.Item2.Value.ToString());
                     curLocker.Item1.ExitReadLock();
                     _logger.PrettyDebug("Release a read lock.", item);
@@ -280,7 +287,7 @@ namespace CyleNo.WinApp.BLL.Utilities
                     //Atomitcally update the read locks
                     foreach (var item in compoundLocks)
                     {
-                        var curLocker = _readerWirterLocks[item];
+                        var curLocker = heldLocks[item];
                         curLocker.Item2.Value--;
                     }
                 }
