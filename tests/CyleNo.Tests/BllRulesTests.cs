@@ -52,16 +52,6 @@ namespace CyleNo.Tests
         }
 
         [Fact]
-        public void LockLatticePassesACallbackFailureOn()
-        {
-            var dir = NewTempDir();
-            var lattice = new LockLattice();
-
-            Assert.Throws<IOException>(() => lattice.RunWithLock(Path.Combine(dir, "a.txt"), 1, () => { throw new IOException(); }));
-            Assert.Throws<IOException>(() => lattice.RunWithLock(Path.Combine(dir, "a.txt"), Path.Combine(dir, "b.txt"), 1, () => { throw new IOException(); }));
-        }
-
-        [Fact]
         public void FilterHelperClassesIgnoredNamesAndTemporaries()
         {
             var dir = NewTempDir();

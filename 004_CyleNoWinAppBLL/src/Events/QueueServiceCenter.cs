@@ -77,11 +77,12 @@ namespace CyleNo.WinApp.BLL.Events
                         return false;
                     }
                 }
+
+                // Appended under the same lock as the check, so the cap holds for concurrent
+                // callers.
+                this.EnqueueAndFire(obj);
             }
 
-            // This runs outside the lock, so two threads can both pass the check and both append,
-            // briefly going one over the cap.
-            this.EnqueueAndFire(obj);
             return true;
         }
 

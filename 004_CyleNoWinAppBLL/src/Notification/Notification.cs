@@ -21,6 +21,11 @@ namespace CyleNo.WinApp.BLL.Notification
             return false;
         }
 
+        public override int GetHashCode()
+        {
+            return this.notificationMessage.GetHashCode() ^ this.notificationType.GetHashCode();
+        }
+
         public Notification(string message, NotificationEnum type)
         {
             this.notificationMessage = message;

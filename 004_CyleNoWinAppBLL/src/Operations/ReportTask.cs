@@ -37,9 +37,8 @@ namespace CyleNo.WinApp.BLL.Operations
                     }
 
 
-                    // The JSON is built by string joining with no escaping, so a file name
-                    // containing a quote or backslash gives invalid JSON. Every value, numbers
-                    // included, is sent as a string.
+                    // The JSON is built by string joining; the file name is escaped as a JSON
+                    // string. Every value, numbers included, is sent as a string.
                     string json = "{ \"ip\":" + "\"" + iPAddress + "\"" +
                         ",\"accid\":\"" + accountID + "\"" +
                         ",\"uid\":\"" + task.UId + "\"" +
@@ -51,7 +50,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         ",\"revision\":" + "\"" + property.Revision.ToString() + "\"" +
                         ",\"time\":" + "\"" + task.CreatedOn.ToString() + "\"" +
                         ",\"name_id\":" + "\"" + property.GlobalId.ToString() + "\"" +
-                        ",\"file_name\":" + "\"" + property.Name + "\"" +
+                        ",\"file_name\":" + Newtonsoft.Json.JsonConvert.ToString(property.Name) +
                         ",\"folder\":" + "\"" + property.IsFolder.ToString() + "\"" +
                         ",\"size\":" + "\"" + property.Size.ToString() + "\"" +
                         ",\"pid\":" + "\"" + property.GlobalPId.ToString() + "\" }";

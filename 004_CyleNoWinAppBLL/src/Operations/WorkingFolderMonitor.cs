@@ -94,15 +94,17 @@ namespace CyleNo.WinApp.BLL.Operations
                         });
                     }
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    _logger.Error(ex);
                 }
             }
             // The timer stops itself when nothing is left to watch; the next Add starts a new one
             // through Supervise.
             lock (_timerLock)
             {
-                if (_rep.Count == 0)
+                // An overlapping run may have stopped the timer already.
+                if (_rep.Count == 0 && _pollerTimer != null)
                 {
                     _pollerTimer.Enabled = false;
                     _pollerTimer.Dispose();

@@ -149,11 +149,13 @@ namespace CyleNo.WinApp.BLL.Users
         /// </summary>
         public void Start()
         {
-            // These fields are written outside the lock. Calling Start while the timer is running
-            // can race with the Elapsed handler.
-            _isSignalRWorking = false;
-            _nextPollingTime = DateTime.Now;
-            _lastTimeNotification = DateTime.Now;
+            // The fields are written under the lock, as the Elapsed handler may be running.
+            lock (_locker)
+            {
+                _isSignalRWorking = false;
+                _nextPollingTime = DateTime.Now;
+                _lastTimeNotification = DateTime.Now;
+            }
             _pollerTimer.Enabled = true;
         }
 

@@ -94,14 +94,15 @@ namespace CyleNo.WinApp.BLL.Users
                 email = userProfile["email"];
                 long.TryParse(userProfile["userID"], out id);
                 accountGuid = extendedUserProfile["userGUID"];
-                avatarContent = Convert.FromBase64String(extendedUserProfile["avatarContent"]);
             }
 
             string path="";
-            // Avatar failures, including an empty image, are swallowed, and the path is left "" in
-            // that case.
+            // Avatar failures, including a missing, malformed or empty image, are swallowed, and
+            // the path is left "" in that case.
             try
             {
+                if (userProfile != null && extendedUserProfile != null)
+                    avatarContent = Convert.FromBase64String(extendedUserProfile["avatarContent"]);
                 using (MemoryStream Stream = new MemoryStream(avatarContent))
                 {
                     Stream.Position = 0;
@@ -121,6 +122,7 @@ namespace CyleNo.WinApp.BLL.Users
 
                     
                     bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                    bmp.Dispose();
                       
                    
                 }
