@@ -160,7 +160,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 }
             catch (Exception e)
                 {
-                if (File.Exists(tmpName))
+                if (File.Exists(tmpName) && !File.Exists(input.TargetFullPath))
                     {
                     // rollback: the file goes back to its name
                     File.Move(tmpName, input.TargetFullPath);
