@@ -1,6 +1,6 @@
 using System;
 
-namespace CyleNo.WinApp.BLL.Utilities.CyleNo.WinApp.BLL.Utilities
+namespace CyleNo.WinApp.BLL.Utilities
 {
     /// <summary>
     /// Bit flags that can be combined with a bitwise OR. None (0) uses the system defaults, and
