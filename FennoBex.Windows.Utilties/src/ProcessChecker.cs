@@ -15,7 +15,7 @@ namespace FennoBex.Windows.Utilties
 
         public static class NativeMethods
         {
-            public const int SW_SHOWNORMAL = 9;
+            public const int SW_RESTORE = 9;
 
             [DllImport("user32.dll", EntryPoint = "ShowWindowAsync")]
             public static extern bool ShowWindowAsync (IntPtr hWnd, int nCmdShow);
@@ -47,7 +47,7 @@ namespace FennoBex.Windows.Utilties
             if (processId == lParam && sb.ToString().IndexOf(_requiredString, StringComparison.OrdinalIgnoreCase) != -1)
             {
                 NativeMethods.SetForegroundWindow(hWnd);
-                NativeMethods.ShowWindow(hWnd, NativeMethods.SW_SHOWNORMAL);
+                NativeMethods.ShowWindow(hWnd, NativeMethods.SW_RESTORE);
             }
             // Returning true keeps enumeration going, so every matching window of that process is
             // brought forward.
