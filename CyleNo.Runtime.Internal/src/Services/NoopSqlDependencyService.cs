@@ -4,7 +4,7 @@ namespace CyleNo.Runtime.Internal.Services
     /// Accepts every start request and does nothing, so callers run without any change listener
     /// being set up.
     /// </summary>
-    public class NoopqlDependencyService : ISqlDependencyService
+    public class NoopSqlDependencyService : ISqlDependencyService
     {
         public void Start(string accountGUID, bool launchSqlDependency)
         {
