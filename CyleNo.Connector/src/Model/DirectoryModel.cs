@@ -51,7 +51,7 @@ namespace CyleNo.Connector.Model
             DateTime date = DateTime.Now;
             // Only hasSubDirectories and isReadable are true. Upload, create, rename, move and
             // delete are all refused.
-            DirectoryModel root = new DirectoryModel(TrashRootName, "w6_", string.Empty, null, date, "w6_", 0, 0, 0, true, true, false, false, false, false, false, false, false);
+            DirectoryModel root = new DirectoryModel(TrashRootName, ResourceStrings.UserTrashVolumeId, string.Empty, null, date, ResourceStrings.UserTrashVolumeId, 0, 0, 0, true, true, false, false, false, false, false, false, false);
             root.TagsList.Add(RECYCLE_FOLDER_TAG);
             // Adds the trash flag and the predefined flag to the existing attributes without
             // clearing others.
@@ -69,7 +69,7 @@ namespace CyleNo.Connector.Model
         private static DirectoryModel ConstructRecentRoot()
         {
             DateTime date = DateTime.Now;
-            DirectoryModel root = new DirectoryModel(RecentRootName, "w9_", string.Empty, null, date, "w9_", 0, 0, 0, true, true, false, false, false, false, true, false, false);
+            DirectoryModel root = new DirectoryModel(RecentRootName, ResourceStrings.UserRecentVolumeId, string.Empty, null, date, ResourceStrings.UserRecentVolumeId, 0, 0, 0, true, true, false, false, false, false, true, false, false);
             root.TagsList.Add(RECENT_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.RecentDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
@@ -84,7 +84,7 @@ namespace CyleNo.Connector.Model
         private static DirectoryModel ConstructFavoriteRoot()
         {
             DateTime date = DateTime.Now;
-            DirectoryModel root = new DirectoryModel(FavoriteRootName, "w8_", string.Empty, null, date, "w8_", 0, 0, 0, true, true, false, false, false, false, true, false, false);
+            DirectoryModel root = new DirectoryModel(FavoriteRootName, ResourceStrings.UserFavoriteVolumeId, string.Empty, null, date, ResourceStrings.UserFavoriteVolumeId, 0, 0, 0, true, true, false, false, false, false, true, false, false);
             root.TagsList.Add(FAVORITE_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.FavoriteDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
@@ -99,7 +99,7 @@ namespace CyleNo.Connector.Model
         private static DirectoryModel ConstructOwnShareLinkRoot()
         {
             DateTime date = DateTime.Now;
-            DirectoryModel root = new DirectoryModel(OwnShareLinkRootName, "w7_", string.Empty, null, date, "w7_", 0, 0, 0, true, true, false, false, false, false, false, false, false);
+            DirectoryModel root = new DirectoryModel(OwnShareLinkRootName, ResourceStrings.UserOwnShareLinkVolumeId, string.Empty, null, date, ResourceStrings.UserOwnShareLinkVolumeId, 0, 0, 0, true, true, false, false, false, false, false, false, false);
             root.TagsList.Add(OWN_SHARE_LINK_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.MyShareDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
@@ -114,7 +114,7 @@ namespace CyleNo.Connector.Model
         private static DirectoryModel ConstructVisitedShareLinkRoot()
         {
             DateTime date = DateTime.Now;
-            DirectoryModel root = new DirectoryModel(VisitedShareLinkRootName, "w1_", string.Empty, null, date, "w1_", 0, 0, 0, true, true, false, false, false, false, false, false, false);
+            DirectoryModel root = new DirectoryModel(VisitedShareLinkRootName, ResourceStrings.ShareLinkDelegateVolumeId, string.Empty, null, date, ResourceStrings.ShareLinkDelegateVolumeId, 0, 0, 0, true, true, false, false, false, false, false, false, false);
             root.TagsList.Add(VISITED_SHARE_LINK_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.VisitedShareLinkDirectory;
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
@@ -129,7 +129,7 @@ namespace CyleNo.Connector.Model
         private static DirectoryModel ConstructGroupRoot()
         {
             DateTime date = DateTime.Now;
-            DirectoryModel root = new DirectoryModel(GroupRootName, "w2_", string.Empty, null, date, "w2_", 0, 0, 0, true, true, false, false, false, false, false, false, false);
+            DirectoryModel root = new DirectoryModel(GroupRootName, ResourceStrings.GroupDelegateVolumeId, string.Empty, null, date, ResourceStrings.GroupDelegateVolumeId, 0, 0, 0, true, true, false, false, false, false, false, false, false);
             root.TagsList.Add(GROUP_FOLDER_TAG);
             root.CustomAttributes |= CustomFileAttributes.PredefinedDirectory;
             root.Path = System.IO.Path.DirectorySeparatorChar + root.Name;
