@@ -145,7 +145,7 @@ namespace CyleNo.Connector.Model
         {
             get
             {
-                return TagsList.Contains(RECYCLE_FOLDER_TAG) ? new int?(1) : new int?(0);
+                return TagsList.Contains(RECYCLE_FOLDER_TAG) ? 1 : 0;
             }
             set 
             {
