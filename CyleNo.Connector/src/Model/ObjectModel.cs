@@ -69,7 +69,7 @@ namespace CyleNo.Connector.Model
         /// sets it, and a null OwnerGUID drops the "owner" key.
         /// </summary>
         [Newtonsoft.Json.JsonProperty(PropertyName = "owner", NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
-        public string Owner { get { return this.OwnerGUID?.ToString(); } }
+        public string Owner { get { return this.OwnerGUID; } }
         
         [Newtonsoft.Json.JsonProperty(PropertyName = "ownerName", NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         public string OwnerName { get; set; }
