@@ -27,6 +27,6 @@ namespace CyleNo.Connector.Response
         /// <summary>
         /// 自身とaggregatorの返却値のマージを取る
         /// </summary>
-        IResponse Union(IResponse aggregatorx);
+        IResponse Union(IResponse aggregator);
     }
 }
