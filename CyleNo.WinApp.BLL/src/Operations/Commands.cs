@@ -261,7 +261,7 @@ namespace CyleNo.WinApp.BLL.Operations
                     new ScheduleTask(new RemoteTaskProperty(repositedItem.GlobalId, repositedItem.GlobalHash, repositedItem.GlobalPId, repositedItem.GlobalPHash,
                         repositedItem.Name,
                         dirMetadata.PathAndName,
-                        repositedItem.Size, repositedItem.IsFolder, repositedItem.BlobId, repositedItem.Revision, needToDelete: false, isShared: repositedItem.IsSharedViaSharelink))
+                        repositedItem.Size, repositedItem.IsFolder, repositedItem.BlobId, repositedItem.Revision, isAdded: false, isShared: repositedItem.IsSharedViaSharelink))
                         .AddScheduleTask(_sessionContext.FileSystemContext);
                 }
             }

@@ -13,15 +13,15 @@ namespace CyleNo.WinApp.BLL.Repository
         }
 
         /// <summary>
-        /// needToDelete true gives RemotelyAdded and false RemotelyDeleted: the callers pass their
+        /// isAdded true gives RemotelyAdded and false RemotelyDeleted: the callers pass their
         /// isAdded flag here, and false for an item gone from the server.
         /// </summary>
         public RemoteTaskProperty(long gId, string gHash, long gPId, string gPHash, string name, string parentRelativePath,
-            long size, bool isFolder, string blobId, long revision, bool needToDelete, bool isShared)
+            long size, bool isFolder, string blobId, long revision, bool isAdded, bool isShared)
             : base(System.Guid.NewGuid().ToString())
         {
             init(gId, gHash, gPId, gPHash, name, parentRelativePath, size, isFolder, blobId, null, DateTime.Now,
-                (int)(needToDelete ? ObjectState.RemotelyAdded : ObjectState.RemotelyDeleted), revision, isShared);
+                (int)(isAdded ? ObjectState.RemotelyAdded : ObjectState.RemotelyDeleted), revision, isShared);
         }
 
         /// <summary>
