@@ -74,22 +74,22 @@ namespace CyleNo.WinApp.BLL.Extensions
                                                    bool isAdded = true
             )
         {
-            // The folder flag depends only on whether share info is present, not on the model's
+            // The shared flag depends only on whether share info is present, not on the model's
             // type.
-            bool isFolder = model.ShareInfo != null;
+            bool isShared = model.ShareInfo != null;
 
-            bool isQuickItemFolder;
+            bool isFolder;
             string digest;
             var fileModel = model as FileModel;
             if (fileModel == null)
             {
                 // Any model that is not a FileModel is flagged this way and gets an empty digest.
-                isQuickItemFolder = true;
+                isFolder = true;
                 digest = string.Empty;
             }
             else
             {
-                isQuickItemFolder = false;
+                isFolder = false;
                 digest = fileModel.ContentId;
             }
 
@@ -109,11 +109,11 @@ namespace CyleNo.WinApp.BLL.Extensions
                                           model.Name,
                                           parentRelativePath,
                                           model.Size,
-                                          isQuickItemFolder,
+                                          isFolder,
                                           digest,
                                           model.Revision,
                                           isAdded,
-                                          isFolder);
+                                          isShared);
         }
 
         /// <summary>
