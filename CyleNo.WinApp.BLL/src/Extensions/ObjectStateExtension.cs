@@ -7,7 +7,7 @@ namespace CyleNo.WinApp.BLL.Extensions
         public static bool IsLocalTask(this ObjectState status)
         {
             // States numbered below 1024 are local tasks. All others are treated as remote.
-            return (int) status < 1024;
+            return status < ObjectState.RemotelyAdded;
         }
 
     }
