@@ -39,11 +39,11 @@ namespace CyleNo.WinApp.BLL.Utilities
 
         public static void Print(string pid, Column key, string value)
         {
-            Dictionary<Column, string> keyValuePair = null;
+            Dictionary<Column, string> record = null;
             // Values for a pid never created, or already flushed, are silently dropped; a second
             // value for the same column makes Add throw.
-            if(_rep.TryGetValue(pid,  out keyValuePair))
-                keyValuePair.Add(key, value);            
+            if(_rep.TryGetValue(pid,  out record))
+                record.Add(key, value);            
         }
 
         public static void Flush(string pid)
@@ -51,7 +51,7 @@ namespace CyleNo.WinApp.BLL.Utilities
             string log = string.Empty;
             log += pid + ";";
 
-            Dictionary<Column, string> keyValuePair = null;
+            Dictionary<Column, string> record = null;
 
             // This list, not the enum order, fixes the output layout; PId is written first,
             // separately.
@@ -71,12 +71,12 @@ namespace CyleNo.WinApp.BLL.Utilities
 
             // A flushed pid is removed. Example: pid "7" with only Action "Up" logs
             // "7;Up;;;;;;;;;;", while an unknown pid logs just "7;".
-            if (_rep.TryRemove(pid, out keyValuePair))
+            if (_rep.TryRemove(pid, out record))
             {                
                 foreach(Column column in valuableColumns)
                 {
-                    if (keyValuePair.ContainsKey(column))
-                        log += keyValuePair[column];
+                    if (record.ContainsKey(column))
+                        log += record[column];
                     log += ";";
                 }
             }
