@@ -150,19 +150,19 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else if (response == CommandResponse.NameAlreadyInUse)
             {
                 // NameAlreadyInUse leaves HasBeenResolved false, and the caller then resolves the
                 // clash with the server listing.
-                result.RequireAPIErrorHandling(CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.NameAlreadyInUse);
+                result.RequireAPIErrorHandling(ScheduleTask.ErrorCode.NameAlreadyInUse);
             }
             else
             {
                 // Responses with no branch of their own are purged with Unknown rather than
                 // retried.
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
 
@@ -234,15 +234,15 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else if (response == CommandResponse.NameAlreadyInUse)
             {
-                result.RequireAPIErrorHandling(CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.NameAlreadyInUse);
+                result.RequireAPIErrorHandling(ScheduleTask.ErrorCode.NameAlreadyInUse);
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
@@ -306,17 +306,17 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else if (response == CommandResponse.MayGoThrough)
             {
                 // MayGoThrough means the outcome is unknown, so the task is retried and marked
                 // LogicError.
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.LogicError);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.LogicError);
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
@@ -465,15 +465,15 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else if (response == CommandResponse.MayGoThrough)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.LogicError);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.LogicError);
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
@@ -582,16 +582,16 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else if (response == CommandResponse.MayGoThrough)
             {
                 //we cannot rename, so the specified task should not proceed
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.LogicError);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.LogicError);
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
@@ -758,7 +758,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         ReportResolved(input.ActivityLog);
                     }
                 }
-                else if (op.ErrorCode == CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.NameAlreadyInUse)
+                else if (op.ErrorCode == ScheduleTask.ErrorCode.NameAlreadyInUse)
                 {
                     ZeroPenaltyLogger.ZPDebug(_logger, () => "Name already in use");
                     // Passing true writes metadata when the hashes match, so the name clash does
@@ -989,7 +989,7 @@ namespace CyleNo.WinApp.BLL.Operations
                         ReportResolved(input.ActivityLog);
                     }
                 }
-                else if (op.ErrorCode == CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.NameAlreadyInUse)
+                else if (op.ErrorCode == ScheduleTask.ErrorCode.NameAlreadyInUse)
                 {
                     if (ServerResolveTargetInPlace4Directory(fullPath, input.TargetTimeStamp,
                         parentMetadata, metadataRepoId, true) == ResolveStatus.Success)
@@ -1326,7 +1326,7 @@ namespace CyleNo.WinApp.BLL.Operations
             // Otherwise it is retried with Unknown.
             if (!File.Exists(folderPath))
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
                 return result;
             }
 
@@ -1334,7 +1334,7 @@ namespace CyleNo.WinApp.BLL.Operations
             var fileInfo2 = new FileInfo(folderPath);
             if (fileInfo2.Length != input.TaskProp.Size)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
                 return result;
             }
 
@@ -1360,11 +1360,11 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (attempts >= 3)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
 
@@ -1478,11 +1478,11 @@ namespace CyleNo.WinApp.BLL.Operations
                 // already exists on disk. Otherwise it keeps being retried.
                 if (attempts >= 3 && Directory.Exists(path))
                 {
-                    result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                    result.SetProcessingResult(TaskProcessingNextStep.PurgeTask, ScheduleTask.ErrorCode.Unknown);
                 }
                 else
                 {
-                    result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                    result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
                 }
             }
             // The activity is enqueued on both success and failure.
@@ -1877,13 +1877,13 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else if (response == CommandResponse.InvokeApiFailure)
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerCommunication);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerCommunication);
             }
             else
             {
                 // Unlike the other actions, any unlisted response here is retried with
                 // ServerRetError instead of being purged.
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.ServerRetError);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.ServerRetError);
             }
             return result;
         }
@@ -1980,7 +1980,7 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
@@ -2072,7 +2072,7 @@ namespace CyleNo.WinApp.BLL.Operations
             }
             else
             {
-                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, CyleNo.WinApp.BLL.Repository.ScheduleTask.ErrorCode.Unknown);
+                result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
             }
             #endregion
             return result;
