@@ -1224,20 +1224,20 @@ namespace CyleNo.WinApp.BLL.Operations
             var taskProp = input.TaskProp as RemoteTaskProperty;
             // A file already in the trash folder with exactly the expected size is reused. One of
             // any other size is deleted and downloaded again.
-            var folderPath = _sessionContext.FileSystemContext.GetFullPathInTrash(taskProp.BlobId);
+            var trashFilePath = _sessionContext.FileSystemContext.GetFullPathInTrash(taskProp.BlobId);
 
-            var busyFilePath = _sessionContext.FileSystemContext.UserFileSystemLocation;
+            var fileSystemLocation = _sessionContext.FileSystemContext.UserFileSystemLocation;
             var needReDownload = true;
-            if (File.Exists(folderPath))
+            if (File.Exists(trashFilePath))
             {
-                var fileInfo = new FileInfo(folderPath);
+                var fileInfo = new FileInfo(trashFilePath);
                 if (fileInfo.Length == taskProp.Size)
                 {
                     needReDownload = false;
                 }
                 else
                 {
-                    File.Delete(folderPath);
+                    File.Delete(trashFilePath);
                 }
             }
 
@@ -1247,7 +1247,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 // call is made.
                 if (taskProp.BlobId == "0" || taskProp.Size == 0) // an empty file
                 {
-                    WellDefPath.CreateEmptyFile(folderPath);
+                    WellDefPath.CreateEmptyFile(trashFilePath);
 
                     _sessionContext.InstanceContext.SyncActivityService.Enqueue(input.ActivityLog);
                 }
@@ -1267,18 +1267,18 @@ namespace CyleNo.WinApp.BLL.Operations
 
                             // This path is the file's current place under the sync root. It is
                             // read only to compare its length with the new download.
-                            string filePath_bak = busyFilePath + "\\" + taskProp.PathAndName;
+                            string currentFilePath = fileSystemLocation + "\\" + taskProp.PathAndName;
 
-                            if (File.Exists(filePath_bak))
+                            if (File.Exists(currentFilePath))
                             {
-                                oldFileInfo = new FileInfo(filePath_bak);
+                                oldFileInfo = new FileInfo(currentFilePath);
                             }
 
-                            Helper.Write(stream, folderPath);
+                            Helper.Write(stream, trashFilePath);
 
-                            if (File.Exists(folderPath))
+                            if (File.Exists(trashFilePath))
                             {
-                                newFileInfo = new FileInfo(folderPath);
+                                newFileInfo = new FileInfo(trashFilePath);
                             }
 
                             if (oldFileInfo != null && newFileInfo != null)
@@ -1324,15 +1324,15 @@ namespace CyleNo.WinApp.BLL.Operations
 
             // The file must be present and exactly the task's size before it is moved into place.
             // Otherwise it is retried with Unknown.
-            if (!File.Exists(folderPath))
+            if (!File.Exists(trashFilePath))
             {
                 result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
                 return result;
             }
 
             // Continue to resolve the downloaded file
-            var fileInfo2 = new FileInfo(folderPath);
-            if (fileInfo2.Length != input.TaskProp.Size)
+            var downloadedFileInfo = new FileInfo(trashFilePath);
+            if (downloadedFileInfo.Length != input.TaskProp.Size)
             {
                 result.SetProcessingResult(TaskProcessingNextStep.ScheduleAgain, ScheduleTask.ErrorCode.Unknown);
                 return result;
@@ -1340,8 +1340,8 @@ namespace CyleNo.WinApp.BLL.Operations
 
             // A new file is created. An existing file is updated from the downloaded copy.
             SyncMetadata syncMetadata = isNewFile
-                ? _sessionContext.InstanceContext.SafeFileMethods.CreateFile(input, folderPath)
-                : _sessionContext.InstanceContext.SafeFileMethods.UpdateFile(input, folderPath);
+                ? _sessionContext.InstanceContext.SafeFileMethods.CreateFile(input, trashFilePath)
+                : _sessionContext.InstanceContext.SafeFileMethods.UpdateFile(input, trashFilePath);
 
             if (syncMetadata != null)
             {
