@@ -597,53 +597,53 @@ namespace CyleNo.WinApp.BLL.Operations
             return result;
         }
 
-        private void ReportFailure(SyncActivity me, DateTime? lastModifiedOn = null)
+        private void ReportFailure(SyncActivity activity, DateTime? lastModifiedOn = null)
         {
             // Reporting is one-way: once the Failure bit is set, further failure reports change
             // nothing.
-            if ((me.LastSyncActivity & SyncActivityEnum.Failure) == SyncActivityEnum.Failure)
+            if ((activity.LastSyncActivity & SyncActivityEnum.Failure) == SyncActivityEnum.Failure)
             {
                 return;
             }
-            me.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
-            me.LastSyncActivity |= SyncActivityEnum.Failure;
-            _sessionContext.InstanceContext.SyncActivityService.Update(me);
+            activity.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
+            activity.LastSyncActivity |= SyncActivityEnum.Failure;
+            _sessionContext.InstanceContext.SyncActivityService.Update(activity);
         }
 
-        private void ReportSuccess(SyncActivity me, DateTime? lastModifiedOn = null, long? size = null)
+        private void ReportSuccess(SyncActivity activity, DateTime? lastModifiedOn = null, long? size = null)
         {
             // Ok and Resolved exclude each other: whichever is set first stays, and the other
             // report is ignored.
-            if ((me.LastSyncActivity & SyncActivityEnum.Ok) == SyncActivityEnum.Ok)
+            if ((activity.LastSyncActivity & SyncActivityEnum.Ok) == SyncActivityEnum.Ok)
             {
                 return;
             }
-            if ((me.LastSyncActivity & SyncActivityEnum.Resolved) == SyncActivityEnum.Resolved)
+            if ((activity.LastSyncActivity & SyncActivityEnum.Resolved) == SyncActivityEnum.Resolved)
             {
                 return;
             }
-            me.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
+            activity.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
             if (size != null)
             {
-                me.SetSize((long)size);
+                activity.SetSize((long)size);
             }
-            me.LastSyncActivity |= SyncActivityEnum.Ok;
-            _sessionContext.InstanceContext.SyncActivityService.Update(me);
+            activity.LastSyncActivity |= SyncActivityEnum.Ok;
+            _sessionContext.InstanceContext.SyncActivityService.Update(activity);
         }
 
-        private void ReportResolved(SyncActivity me, DateTime? lastModifiedOn = null)
+        private void ReportResolved(SyncActivity activity, DateTime? lastModifiedOn = null)
         {
-            if ((me.LastSyncActivity & SyncActivityEnum.Resolved) == SyncActivityEnum.Resolved)
+            if ((activity.LastSyncActivity & SyncActivityEnum.Resolved) == SyncActivityEnum.Resolved)
             {
                 return;
             }
-            if ((me.LastSyncActivity & SyncActivityEnum.Ok) == SyncActivityEnum.Ok)
+            if ((activity.LastSyncActivity & SyncActivityEnum.Ok) == SyncActivityEnum.Ok)
             {
                 return;
             }
-            me.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
-            me.LastSyncActivity |= SyncActivityEnum.Resolved;
-            _sessionContext.InstanceContext.SyncActivityService.Update(me);
+            activity.LastModifiedOn = lastModifiedOn ?? DateTime.Now;
+            activity.LastSyncActivity |= SyncActivityEnum.Resolved;
+            _sessionContext.InstanceContext.SyncActivityService.Update(activity);
         }
 
         public TaskProcessingNextStep HandleTaskOnSingleFile(ScheduleTask task)
@@ -1491,7 +1491,7 @@ namespace CyleNo.WinApp.BLL.Operations
         }
 
 
-        private bool IsExternalItem(string UID)
+        private bool IsExternalItem(string globalHash)
         {
             return false;
         }
@@ -1704,8 +1704,8 @@ namespace CyleNo.WinApp.BLL.Operations
             if (writeMetadataOnNeed)
             {
                 var file = matches.First();
-                var metadata_ = new SyncMetadata(file.MakeProperties(_sessionContext.FileSystemContext, true), 0, null, null, null, targetTimeStamp, 0, file.Revision);
-                metadata_.AddIntoRepo(metadataRepoId, () => { });
+                var metadata = new SyncMetadata(file.MakeProperties(_sessionContext.FileSystemContext, true), 0, null, null, null, targetTimeStamp, 0, file.Revision);
+                metadata.AddIntoRepo(metadataRepoId, () => { });
             }
             return ResolveStatus.Success;
         }
@@ -1735,12 +1735,12 @@ namespace CyleNo.WinApp.BLL.Operations
                 return ResolveStatus.Success;
             }
 
-            var file2 = file as FileModel;
+            var fileModel = file as FileModel;
             // The server holds different content than the stored blob, so a remote task is queued
             // with the server's size, blob and revision.
-            if (file2.ContentId != metadata.BlobId)
+            if (fileModel.ContentId != metadata.BlobId)
             {
-                ScheduleTask st = new ScheduleTask(new RemoteTaskProperty(metadata.GlobalId, metadata.GlobalHash, metadata.GlobalPId, metadata.GlobalPHash, metadata.Name, metadata.Path, file.Size, metadata.IsFolder, file2.ContentId, file.Revision, true, metadata.IsSharedViaSharelink));
+                ScheduleTask st = new ScheduleTask(new RemoteTaskProperty(metadata.GlobalId, metadata.GlobalHash, metadata.GlobalPId, metadata.GlobalPHash, metadata.Name, metadata.Path, file.Size, metadata.IsFolder, fileModel.ContentId, file.Revision, true, metadata.IsSharedViaSharelink));
                 st.AddScheduleTask(_sessionContext.FileSystemContext);
                 return ResolveStatus.Success;
             }
@@ -2133,8 +2133,8 @@ namespace CyleNo.WinApp.BLL.Operations
                 // can be loaded.
                 if (_sessionContext.HasNoPendingTasks())
                 {
-                    int totalates = _sessionContext.SyncMetric.CaculateTotal();
-                    WorkContext.AppStatusService.Enqueue(AppStateFactory.CreateActiveState(totalates));
+                    int totalItems = _sessionContext.SyncMetric.CaculateTotal();
+                    WorkContext.AppStatusService.Enqueue(AppStateFactory.CreateActiveState(totalItems));
 
                     _sessionContext.LoadTaskEvent.Set();
                 }
