@@ -242,17 +242,17 @@ namespace CyleNo.WinApp.BLL.Operations
                     {
                     // Names match case-insensitively, so a file differing only in case still pairs
                     // with its record.
-                    var qq = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subFile), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-                    if (qq == null) continue; // case: in case users created new subdir
+                    var subMetadata = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subFile), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+                    if (subMetadata == null) continue; // case: in case users created new subdir
 
                     var subLastWriteTime = ContentHash.RetrieveFileTimeStamp(subFile);
                     var subHash = ContentHash.GenerateFileContentHash(subFile);
-                    if (!qq.FileContentChanged(subLastWriteTime, subHash))
+                    if (!subMetadata.FileContentChanged(subLastWriteTime, subHash))
                         {
                         try
                             {
-                            MoveJustFileIntoTrash(subFile, qq);
-                            qq.RemoveFromRepo(dirContentRepoId, () => { });
+                            MoveJustFileIntoTrash(subFile, subMetadata);
+                            subMetadata.RemoveFromRepo(dirContentRepoId, () => { });
                             }
                         catch (Exception e)
                             {
@@ -272,11 +272,11 @@ namespace CyleNo.WinApp.BLL.Operations
                 var subDirList = Directory.GetDirectories(dirFullPath);
                 foreach (var subDirPath in subDirList)
                     {
-                    var qq1 = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subDirPath), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+                    var subDirMetadata = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subDirPath), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
                     // Subfolders without a sync record are skipped entirely, together with their
                     // contents.
-                    if (qq1 == null) continue;
-                    CleanSubFilesRecursively(subDirPath, qq1);
+                    if (subDirMetadata == null) continue;
+                    CleanSubFilesRecursively(subDirPath, subDirMetadata);
                     }
 
             }
@@ -297,9 +297,9 @@ namespace CyleNo.WinApp.BLL.Operations
         
                 foreach (var subDir in subDirList)
                     {
-                    var qq = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subDir), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-                    if (qq == null) continue;
-                        CleanSubDirectoriesRecursively(subDir, qq, dirContentRepoId);
+                    var subMetadata = subSyncMetas.Where(x => string.Equals(x.Name, Path.GetFileName(subDir), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+                    if (subMetadata == null) continue;
+                        CleanSubDirectoriesRecursively(subDir, subMetadata, dirContentRepoId);
                     }
 
                 // reload the subSyncMetas
