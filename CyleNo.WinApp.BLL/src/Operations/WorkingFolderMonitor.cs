@@ -49,10 +49,10 @@ namespace CyleNo.WinApp.BLL.Operations
             {
                 return "Start to can any changes on the folders in question.";
             });
-            foreach (var i in _rep)
+            foreach (var entry in _rep)
             {
-                var key = i.Key;
-                var pl = i.Value;
+                var key = entry.Key;
+                var pl = entry.Value;
                 if (!Directory.Exists(key))
                 {
                     // A folder that no longer exists is dropped without calling the callback.
@@ -67,19 +67,19 @@ namespace CyleNo.WinApp.BLL.Operations
                     });
                     // The count covers only the top level (files plus subfolders) and does not
                     // recurse.
-                    var i1 = Directory.GetFiles(key).Length + Directory.GetDirectories(key).Length;
+                    var newCount = Directory.GetFiles(key).Length + Directory.GetDirectories(key).Length;
 
                     ZeroPenaltyLogger.ZPDebug(_logger, () =>
                     {
-                        return string.Format("New count: {0}", i1);
+                        return string.Format("New count: {0}", newCount);
                     });
 
                     // Only growth triggers the callback. Deleting entries lowers nothing, so a
                     // later re-add up to the old count goes unnoticed.
-                    if (i1 > pl.ChildrenCount)
+                    if (newCount > pl.ChildrenCount)
                     {
                         _func(key);
-                        pl.ChildrenCount = i1;
+                        pl.ChildrenCount = newCount;
                         continue;
                     }
 
