@@ -126,30 +126,30 @@ namespace CyleNo.WinApp.BLL.Operations
         /// </summary>
         public override void DoWork(ScheduleTask task)
             {
-            double randomizedSleepMinutes = 0;
+            double sleepMinutes = 0;
             switch (task.LastError)
                 {
                     case ScheduleTask.ErrorCode.ServerCommunication:
                     case ScheduleTask.ErrorCode.ServerBusy:
-                        randomizedSleepMinutes = Math.Pow(2, task.SessionAttempts - 1);
+                        sleepMinutes = Math.Pow(2, task.SessionAttempts - 1);
                         break;
                     case ScheduleTask.ErrorCode.ResourceRestricted:
-                        randomizedSleepMinutes = 5;
+                        sleepMinutes = 5;
                         break;
                 }
             // don't sleep 
-            if (randomizedSleepMinutes < 0.05)
+            if (sleepMinutes < 0.05)
                 {
                 Dispatch(task);
                 return;
                 }
 
             // short-time sleep
-            if (randomizedSleepMinutes < 3)
+            if (sleepMinutes < 3)
                 {
                 InsertWaitingList(task, true);
                 // The interval is minutes * 30000 ms. For example, 2 minutes gives 60000 ms.
-                var timer = new Timer(randomizedSleepMinutes * 30 * 1000);
+                var timer = new Timer(sleepMinutes * 30 * 1000);
                 timer.Elapsed += (e, f) =>
                     {
                     // The timer is stopped and disposed before dispatching, so the task is routed
@@ -167,7 +167,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 InsertWaitingList(task, false);
                 // Reached for 4 or more minutes from server errors and for 5 from
                 // ResourceRestricted. For example, 5 gives 150000 ms.
-                var timer = new Timer(randomizedSleepMinutes * 30 * 1000);
+                var timer = new Timer(sleepMinutes * 30 * 1000);
                 timer.Elapsed += (e, f) =>
                     {
                     timer.Enabled = false;
