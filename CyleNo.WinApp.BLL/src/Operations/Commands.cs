@@ -53,9 +53,9 @@ namespace CyleNo.WinApp.BLL.Operations
             // means the server refused the request.
             if (deleteResponse.Ok)
             {
-                var ph = new WellDefPath(_sessionContext.FileSystemContext);
+                var wellDefPath = new WellDefPath(_sessionContext.FileSystemContext);
 
-                var destPath = ph.GetFullPath(WellDefPath.GetParentFullPath(metadataRepoId), metadata.Name);
+                var destPath = wellDefPath.GetFullPath(WellDefPath.GetParentFullPath(metadataRepoId), metadata.Name);
 
                 // The recursive delete only runs when the path is a directory; a file at that path
                 // is left untouched here.
