@@ -168,8 +168,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 {
                     if (worker != null)
                     {
-                        var progress = 100;
-                        worker.ReportProgress(progress);
+                        worker.ReportProgress(100);
                     }
                     break;
                 }
@@ -912,16 +911,13 @@ namespace CyleNo.WinApp.BLL.Operations
         public IDictionary<string, string> GetPlanDetails()
         {
             string profileError = string.Empty;
-            IDictionary<string, string> returnValue = _sessionContext.Client.CustomerApi.GetUserProfileWithStorageUsage(out profileError);
-
-            return returnValue;
+            return _sessionContext.Client.CustomerApi.GetUserProfileWithStorageUsage(out profileError);
         }
 
         public IDictionary<string, string> GetPlanExtension()
         {
             string profileError = string.Empty;
-            IDictionary<string, string> returnValue = _sessionContext.Client.CustomerApi.GetExtendedUserProfile(ref profileError);
-            return returnValue;
+            return _sessionContext.Client.CustomerApi.GetExtendedUserProfile(ref profileError);
         }
 
         /// <summary>
