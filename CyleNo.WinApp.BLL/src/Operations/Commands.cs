@@ -691,12 +691,12 @@ namespace CyleNo.WinApp.BLL.Operations
             string transferSuccessId;
             using (var fs = File.OpenRead(targetFullPath))
             {
-                var sp = new NameValueCollection();
-                sp.Add("objectContext", _sessionContext.LifeTimeContext.AccountGuid);
-                sp.Add("target", parentHash);
+                var postParams = new NameValueCollection();
+                postParams.Add("objectContext", _sessionContext.LifeTimeContext.AccountGuid);
+                postParams.Add("target", parentHash);
                 var parameters = new[] {targetFullPath};
 
-                var fileTransfer = new FileTransfer(info, fs, sp, _sessionContext.Client.OAuth);
+                var fileTransfer = new FileTransfer(info, fs, postParams, _sessionContext.Client.OAuth);
                 fileTransfer.Start();
 
                 transferSuccessId = fileTransfer.SuccessId;
@@ -849,13 +849,13 @@ namespace CyleNo.WinApp.BLL.Operations
             {
                 using (var fs = File.OpenRead(targetFullPath))
                 {
-                    var sp = new NameValueCollection();
-                    sp.Add("objectContext", _sessionContext.LifeTimeContext.AccountGuid.ToString());
-                    sp.Add("target", metadata.GlobalHash);
+                    var postParams = new NameValueCollection();
+                    postParams.Add("objectContext", _sessionContext.LifeTimeContext.AccountGuid.ToString());
+                    postParams.Add("target", metadata.GlobalHash);
 
                     var parameters = new[] { targetFullPath };
 
-                    var fileTransfer = new FileTransferV2(targetFileInfo, fs, sp, _sessionContext.Client.OAuth);
+                    var fileTransfer = new FileTransferV2(targetFileInfo, fs, postParams, _sessionContext.Client.OAuth);
                     fileTransfer.Start();
 
                     transferSuccessId = fileTransfer.SuccessId;
