@@ -181,8 +181,8 @@ namespace CyleNo.WinApp.BLL.Operations
                             var json = reader.ReadToEnd();
                             if (json != null)
                             {
-                                var typeOPattern = typeof (ErrorResponse);
-                                if (json.Contains(typeOPattern.ToString()))
+                                var errorResponseType = typeof (ErrorResponse);
+                                if (json.Contains(errorResponseType.ToString()))
                                 {
                                     var jss = new JavaScriptSerializer();
                                     var settings = new JsonSerializerSettings
