@@ -1677,18 +1677,18 @@ namespace CyleNo.WinApp.BLL.Operations
             string dirName = Path.GetFileName(fullpath);
             Tuple<int, int, long, bool> result;
 
-            var parentDir = _sessionContext.Client.FileApi.ListFiles(parentMetadata.GlobalHash, 1, 1, 0, 100000, dirName, "", out result);
-            if (parentDir.AnyExceptionOnAPICall)
+            var children = _sessionContext.Client.FileApi.ListFiles(parentMetadata.GlobalHash, 1, 1, 0, 100000, dirName, "", out result);
+            if (children.AnyExceptionOnAPICall)
             {
                 return ResolveStatus.Failure;
             }
 
-            if (parentDir.HasLogicError)
+            if (children.HasLogicError)
             {
                 return ResolveStatus.Success;
             }
 
-            var matches = parentDir.GetData();
+            var matches = children.GetData();
             // The directory version keeps only entries whose Mime is "Directory". It writes
             // metadata without a content hash, and never downloads or renames.
             matches = matches.Where(x =>
