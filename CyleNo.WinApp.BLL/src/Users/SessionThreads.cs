@@ -205,31 +205,27 @@ namespace CyleNo.WinApp.BLL.Users
 
                         _lastSanityCheckTime = DateTime.Now;
 
-                        int folderCount = 0;
+                        int fileCount = 0;
 
-                        // fileCount starts at 1 for the local scan but at 0 for the metadata scan
-                        // below, so local file totals carry that extra 1.
-                        int fileCount = 1;
+                        // folderCount starts at 1 for the local scan but at 0 for the metadata scan
+                        // below, so local folder totals carry that extra 1.
+                        int folderCount = 1;
 
                         Int64 totalSize = 0;
 
 
-                        DirAndFileCounter.Scan(obj.FileSystemContext.UserCylenoRootFolder, ref fileCount, ref folderCount, ref totalSize);
+                        DirAndFileCounter.Scan(obj.FileSystemContext.UserCylenoRootFolder, ref folderCount, ref fileCount, ref totalSize);
 
-                        // The Scan call passes its counters as (files, folders), but here they are
-                        // given in the order (folderCount, fileCount) to parameters declared as
-                        // (fileCounter, folderCounter). Check the order before relying on the
-                        // per-type values; the summed totals are unaffected.
-                        obj.SyncMetric.UpdateLocalCounters(folderCount, fileCount);
+                        obj.SyncMetric.UpdateLocalCounters(fileCount, folderCount);
                         obj.SyncMetric.UpdateLocalUsage(totalSize);
 
                         // Reset before reuse: ScanMetadata accumulates into the ref counters.
-                        fileCount = 0;
                         folderCount = 0;
+                        fileCount = 0;
 
-                        obj.InstanceContext.LocalFileSystemScanner.ScanMetadata(obj.LifeTimeContext.RootMetadata, ref fileCount, ref folderCount);
+                        obj.InstanceContext.LocalFileSystemScanner.ScanMetadata(obj.LifeTimeContext.RootMetadata, ref folderCount, ref fileCount);
 
-                        obj.SyncMetric.UpdateMetadataCounters(folderCount, fileCount);
+                        obj.SyncMetric.UpdateMetadataCounters(fileCount, folderCount);
 
                         // Server counters are refreshed after the local recount, so the second
                         // CalculateDifferences compares fresh values on both sides.
