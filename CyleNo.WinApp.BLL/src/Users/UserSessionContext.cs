@@ -189,12 +189,12 @@ namespace CyleNo.WinApp.BLL.Users
                 var capacityInGig = "2";
                 var quotaLimitInGigInt = 2;
 
-                capacityInGig = (string) planDetails["capacityInGig"];
+                capacityInGig = planDetails["capacityInGig"];
                 // A missing or non-numeric value keeps the 2 GB default set above.
                 if (int.TryParse(capacityInGig, out quotaLimitInGigInt))
                     quataLimitInMB = quotaLimitInGigInt*1024;
 
-                var planName = (string) planExtension["plan"];
+                var planName = planExtension["plan"];
 
                 _instanceContext.planName = planName;
 
@@ -203,12 +203,12 @@ namespace CyleNo.WinApp.BLL.Users
                 var usedInBytes = long.Parse(planDetails["usedInBytes"]);
                 _syncMetrics.UpdateUsage(quataLimitInMB, usedInBytes/1024/1024);
 
-                var countOfFolders = (string)planDetails["countOfFolders"];
+                var countOfFolders = planDetails["countOfFolders"];
                 int countOfFoldersint = 0;
                 // As with capacity, an unparsable count becomes 0.
                 int.TryParse(countOfFolders, out countOfFoldersint);
 
-                var countOfFiles = (string)planDetails["countOfFiles"];
+                var countOfFiles = planDetails["countOfFiles"];
                 int countOfFilesint = 0;
                 int.TryParse(countOfFiles, out countOfFilesint);
 
