@@ -308,11 +308,11 @@ namespace CyleNo.WinApp.BLL.EventHandlers
                 bool isFolder;
                 isFolder = Directory.Exists(e.FullPath);
 
-                var xleProp = info == PatternMatchCategory.OtherTemporary ?
+                var newTaskProp = info == PatternMatchCategory.OtherTemporary ?
                 PropertyFactory.MakeLocallyModifiedItemProp(newName, relPath, isFolder) :
                 PropertyFactory.MakeLocallyRenamedItemProp(newName, oldName, relPath, isFolder);
 
-                new ScheduleTask(xleProp).AddScheduleTask(_fileSystemContext);
+                new ScheduleTask(newTaskProp).AddScheduleTask(_fileSystemContext);
                 _fileSystemContext.ProductNewTaskMessage();
             }
             catch (Exception ex)
