@@ -218,12 +218,12 @@ namespace CyleNo.WinApp.BLL.Persistent
                 var xmlDoc = Helper.LoadSafely(xmlFile);
                 // Updates all duplicates with this UId. A UId that is absent from an existing file
                 // is not inserted, and the method still returns true.
-                foreach (var foundUserElement in xmlDoc.Descendants(ElementNode).Where(p => GetValue<string>(p, ElementUId) == task.UId))
+                foreach (var foundTaskElement in xmlDoc.Descendants(ElementNode).Where(p => GetValue<string>(p, ElementUId) == task.UId))
                 {
                     // Element throws NullReferenceException if a node lacks Tried or Error; the
                     // catch turns that into a false return.
-                    foundUserElement.Element(ElementAttemptTimesId).Value = task.Attempts.ToString();
-                    foundUserElement.Element(ElementErrorCodeId).Value = task.LastErrorCode.ToString();
+                    foundTaskElement.Element(ElementAttemptTimesId).Value = task.Attempts.ToString();
+                    foundTaskElement.Element(ElementErrorCodeId).Value = task.LastErrorCode.ToString();
                 }
 
                 Helper.SaveSafetly(xmlDoc, xmlFile);
@@ -249,7 +249,7 @@ namespace CyleNo.WinApp.BLL.Persistent
         /// <returns></returns>
         public bool InsertScheduleTask(string xmlFile, ScheduleTask task)
         {
-            var formatOK = true;
+            var succeed = true;
 
             readerWriterLock.EnterWriteLock();
             try
@@ -275,24 +275,24 @@ namespace CyleNo.WinApp.BLL.Persistent
 
                 // InsertObject reloads the file and saves it again for this single element. Use
                 // the batch overload to add many tasks with one write.
-                formatOK = InsertObject(xmlFile, elementTask);
+                succeed = InsertObject(xmlFile, elementTask);
             }
             catch (Exception ex)
             {
                 ZeroPenaltyLogger.ZPError(_logger, ex);
-                formatOK = false;
+                succeed = false;
             }
             finally
             {
                 readerWriterLock.ExitWriteLock();
             }
 
-            return formatOK;
+            return succeed;
         }
 
         public bool InsertScheduleTask(string xmlFile, IEnumerable<ScheduleTask> tasks)
         {
-            var formatOK = true;
+            var succeed = true;
 
             readerWriterLock.EnterWriteLock();
             try
@@ -330,14 +330,14 @@ namespace CyleNo.WinApp.BLL.Persistent
             catch (Exception ex)
             {
                 ZeroPenaltyLogger.ZPError(_logger, ex);
-                formatOK = false;
+                succeed = false;
             }
             finally
             {
                 readerWriterLock.ExitWriteLock();
             }
 
-            return formatOK;
+            return succeed;
         }
 
         /// <summary>
