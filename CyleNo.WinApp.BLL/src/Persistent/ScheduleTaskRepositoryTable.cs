@@ -374,7 +374,7 @@ namespace CyleNo.WinApp.BLL.Persistent
 
                         // Tasks are appended after those already in dst, so dst keeps its own
                         // tasks first. Duplicate UIds are not merged.
-                        dstDoc.Root.Add(srcDoc.Descendants("Task"));
+                        dstDoc.Root.Add(srcDoc.Descendants(ElementNode));
                         dstDoc.Save(dst);
 
                         // src is deleted only after dst has been saved; a failure before that
