@@ -104,7 +104,7 @@ namespace CyleNo.WinApp.BLL.Persistent
 
             try
             {
-                XDocument xmldoc = CyleNo.WinApp.BLL.Utilities.Helper.LoadSafely(xmlFile);
+                XDocument xmldoc = Helper.LoadSafely(xmlFile);
                 XElement rootnode = xmldoc.Root;
 
                 // Any elemPos other than the two named here updates the start time.
@@ -122,7 +122,7 @@ namespace CyleNo.WinApp.BLL.Persistent
                     rootnode.Element(ElementCreatedOn).Value = stat.VerficationStartedOn.Ticks.ToString();
                 }
 
-                CyleNo.WinApp.BLL.Utilities.Helper.SaveSafetly(xmldoc, xmlFile);
+                Helper.SaveSafetly(xmldoc, xmlFile);
             }
             catch (Exception ex)
             {
@@ -154,7 +154,7 @@ namespace CyleNo.WinApp.BLL.Persistent
                 if (!File.Exists(xmlFile))
                 {
                     XDocument document = new XDocument(new XComment(ElementComment), new XElement(ElementRoot));
-                    CyleNo.WinApp.BLL.Utilities.Helper.SaveSafetly(document, xmlFile);
+                    Helper.SaveSafetly(document, xmlFile);
                 }
 
                 InsertObject(xmlFile, new XElement(ElementRevision, stat.VerificationStartRevision));
@@ -222,7 +222,7 @@ namespace CyleNo.WinApp.BLL.Persistent
 
             try
             {
-                XElement root = CyleNo.WinApp.BLL.Utilities.Helper.LoadSafely(xmlFile).Root;
+                XElement root = Helper.LoadSafely(xmlFile).Root;
 
                 SyncStatus ret = new SyncStatus()
                 {
@@ -262,7 +262,7 @@ namespace CyleNo.WinApp.BLL.Persistent
 
             try
             {
-                XDocument xmldoc = CyleNo.WinApp.BLL.Utilities.Helper.LoadSafely(xmlFile);
+                XDocument xmldoc = Helper.LoadSafely(xmlFile);
                 XElement rootnode = xmldoc.Root;
 
                 // Element(...) returns null when a marker element is absent, so a file without all
@@ -272,7 +272,7 @@ namespace CyleNo.WinApp.BLL.Persistent
                 rootnode.Element(ElementSharelinkRevision).Value = stat.SharelinkRevision.ToString();
                 rootnode.Element(ElementGroupRevision).Value = stat.GroupRevision.ToString();
 
-                CyleNo.WinApp.BLL.Utilities.Helper.SaveSafetly(xmldoc, xmlFile);
+                Helper.SaveSafetly(xmldoc, xmlFile);
             }
             catch (Exception ex)
             {
@@ -303,7 +303,7 @@ namespace CyleNo.WinApp.BLL.Persistent
                 if (!File.Exists(xmlFile))
                 {
                     XDocument document = new XDocument(new XComment(ElementComment), new XElement(ElementRoot));
-                    CyleNo.WinApp.BLL.Utilities.Helper.SaveSafetly(document, xmlFile);
+                    Helper.SaveSafetly(document, xmlFile);
                 }
 
                 InsertObject(xmlFile, new XElement(ElementServerRevision, stat.ServerRevision));
@@ -409,7 +409,7 @@ namespace CyleNo.WinApp.BLL.Persistent
             {
                 // ToList forces every row to be parsed while the read lock is still held; a lazy
                 // query would read the file after the lock had been released.
-                return CyleNo.WinApp.BLL.Utilities.Helper.LoadSafely(xmlFile)
+                return Helper.LoadSafely(xmlFile)
                     .Descendants(ElementNode).Select(p =>
                     {
                         string UId = GetValue<string>(p, ElementUId);
