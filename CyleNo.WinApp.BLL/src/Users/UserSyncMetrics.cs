@@ -242,11 +242,11 @@ namespace CyleNo.WinApp.BLL.Users
             {
                 lock (_locker)
                 {
-                    var d = FormatMBs(_usageAmountMB);
+                    var usage = FormatMBs(_usageAmountMB);
                     // The local usage string is computed but not returned; only the server usage
                     // is shown.
-                    var q = FormatSize(_localUsageAmount);
-                    return d;
+                    var localUsage = FormatSize(_localUsageAmount);
+                    return usage;
                 }
             }
         }
