@@ -40,8 +40,8 @@ namespace CyleNo.WinApp.BLL.Users
             // process stays alive until these loops return.
             Thread _center = new Thread((x) =>
                                             {
-                                                var obj = x as UserSessionContext;
-                                                obj.TaskSchedulingCenter.StartWorkLoop();
+                                                var session = x as UserSessionContext;
+                                                session.TaskSchedulingCenter.StartWorkLoop();
                                             });
             _center.Start(input);
         }
@@ -54,8 +54,8 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread _center = new Thread((x) =>
             {
-                var obj = x as UserSessionContext;
-                obj.TaskSchedulingDelayWorker.StartWorkLoop();
+                var session = x as UserSessionContext;
+                session.TaskSchedulingDelayWorker.StartWorkLoop();
             });
             _center.Start(input);
         }
@@ -68,8 +68,8 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread _center = new Thread((x) =>
                                             {
-                                                var obj = x as UserSessionContext;
-                                                obj.UploadDataTaskScheduler.StartWorkLoop();
+                                                var session = x as UserSessionContext;
+                                                session.UploadDataTaskScheduler.StartWorkLoop();
                                             });
             _center.Start(input);
         }
@@ -82,8 +82,8 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread _center = new Thread((x) =>
                                             {
-                                                var obj = x as UserSessionContext;
-                                                obj.DownloadDataTaskScheduler.StartWorkLoop();
+                                                var session = x as UserSessionContext;
+                                                session.DownloadDataTaskScheduler.StartWorkLoop();
                                             });
             _center.Start(input);
         }
@@ -96,8 +96,8 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread center = new Thread((x) =>
                                            {
-                                               var obj = x as UserSessionContext;
-                                               obj.NonDataTransimissionTaskScheduler.StartWorkLoop();
+                                               var session = x as UserSessionContext;
+                                               session.NonDataTransimissionTaskScheduler.StartWorkLoop();
                                            });
             center.Start(input);
         }
@@ -113,14 +113,14 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread _center = new Thread((x) =>
                 {
-                    var obj = x as UserSessionContext;
+                    var session = x as UserSessionContext;
                     while (true)
                     {
                         // The wait blocks until the timer or a notification sets the event.
                         // Killing the session must also set it, or this thread never sees
                         // IsKilling.
-                        obj.StartPollerEvent.WaitOne();
-                        if (obj.IsKilling)
+                        session.StartPollerEvent.WaitOne();
+                        if (session.IsKilling)
                         {
                             break;
                         }
@@ -132,25 +132,25 @@ namespace CyleNo.WinApp.BLL.Users
                             // A server revision of 0 means no diff base exists yet. The whole tree
                             // is downloaded first to learn the highest revision, then the diff is
                             // pulled from it.
-                            if (obj.InstanceContext.ServerRevision > 0)
+                            if (session.InstanceContext.ServerRevision > 0)
                             {
-                                obj.Command.DownloadDiff();
+                                session.Command.DownloadDiff();
                             }
                             else
                             {
                                 Int64 maxRevision = 0;
-                                obj.Command.DownloadEntireSystemHelper(null, obj.LifeTimeContext.RootMetadata, true, ref maxRevision);
+                                session.Command.DownloadEntireSystemHelper(null, session.LifeTimeContext.RootMetadata, true, ref maxRevision);
                                 // The revision only moves forward; a lower maxRevision from the
                                 // full download is ignored.
-                                if (maxRevision > obj.InstanceContext.ServerRevision)
+                                if (maxRevision > session.InstanceContext.ServerRevision)
                                 {
-                                    obj.InstanceContext.ServerRevision = maxRevision;
+                                    session.InstanceContext.ServerRevision = maxRevision;
                                 }
-                                obj.Command.DownloadDiff();
+                                session.Command.DownloadDiff();
                             }
 
                             // wake the loader at the last step
-                            obj.LoadTaskEvent.Set();
+                            session.LoadTaskEvent.Set();
                         }
                         catch (Exception e)
                         {
@@ -158,9 +158,9 @@ namespace CyleNo.WinApp.BLL.Users
                         }
 
                         // restart SignalR for communicating
-                        if (!obj.PollingBehaviorController.IsSignalRWorking)
+                        if (!session.PollingBehaviorController.IsSignalRWorking)
                         {
-                            obj.StartReceiveNotifications();
+                            session.StartReceiveNotifications();
                         }
                     }
                 });
@@ -178,13 +178,13 @@ namespace CyleNo.WinApp.BLL.Users
             // thread creation.
             Thread _center = new Thread((x) =>
                 {
-                    var obj = x as UserSessionContext;
-                    if (obj.IsKilling)
+                    var session = x as UserSessionContext;
+                    if (session.IsKilling)
                         return;
 
 
-                    var diff = obj.SyncMetric.CalculateDifferences();
-                    obj.SyncMetric.CalculateUsageDifference();
+                    var diff = session.SyncMetric.CalculateDifferences();
+                    session.SyncMetric.CalculateUsageDifference();
 
                     // When metadata matches both local and server counts, the check ends before
                     // the lock.
@@ -214,34 +214,34 @@ namespace CyleNo.WinApp.BLL.Users
                         Int64 totalSize = 0;
 
 
-                        DirAndFileCounter.Scan(obj.FileSystemContext.UserCylenoRootFolder, ref folderCount, ref fileCount, ref totalSize);
+                        DirAndFileCounter.Scan(session.FileSystemContext.UserCylenoRootFolder, ref folderCount, ref fileCount, ref totalSize);
 
-                        obj.SyncMetric.UpdateLocalCounters(fileCount, folderCount);
-                        obj.SyncMetric.UpdateLocalUsage(totalSize);
+                        session.SyncMetric.UpdateLocalCounters(fileCount, folderCount);
+                        session.SyncMetric.UpdateLocalUsage(totalSize);
 
                         // Reset before reuse: ScanMetadata accumulates into the ref counters.
                         folderCount = 0;
                         fileCount = 0;
 
-                        obj.InstanceContext.LocalFileSystemScanner.ScanMetadata(obj.LifeTimeContext.RootMetadata, ref folderCount, ref fileCount);
+                        session.InstanceContext.LocalFileSystemScanner.ScanMetadata(session.LifeTimeContext.RootMetadata, ref folderCount, ref fileCount);
 
-                        obj.SyncMetric.UpdateMetadataCounters(fileCount, folderCount);
+                        session.SyncMetric.UpdateMetadataCounters(fileCount, folderCount);
 
                         // Server counters are refreshed after the local recount, so the second
                         // CalculateDifferences compares fresh values on both sides.
-                        obj.InitServerStatus();
-                        diff = obj.SyncMetric.CalculateDifferences();
+                        session.InitServerStatus();
+                        diff = session.SyncMetric.CalculateDifferences();
 
                         // A negative local difference means more items on disk than in metadata,
                         // so the local drive is rescanned. Otherwise a server mismatch triggers a
                         // full download.
                         if (diff.Item1 < 0)
                         {
-                            obj.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null, false, true);
+                            session.InstanceContext.LocalFileSystemScanner.ScanEntireDriver(null, false, true);
                         }
                         else if (diff.Item2 != 0)
                         {
-                            obj.Command.DownloadEntireSystem();
+                            session.Command.DownloadEntireSystem();
                         }
                     }
                 });
@@ -259,21 +259,21 @@ namespace CyleNo.WinApp.BLL.Users
         {
             Thread _center = new Thread((x) =>
             {
-                var obj = x as UserSessionContext;
+                var session = x as UserSessionContext;
                 // On start, every task left in the working file is moved back to the pending file.
                 // Any work in progress when the client last stopped is then re-queued through the
                 // normal pending path.
                 IScheduleTaskRepositoryTable task = RepositoryTableFactory.CreateOrGetScheduleTaskTable();
-                IEnumerable<ScheduleTask> allScheduleTasks = task.LoadScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath);
-                task.InsertScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath, allScheduleTasks);
+                IEnumerable<ScheduleTask> allScheduleTasks = task.LoadScheduleTask(session.FileSystemContext.WorkingTaskFileFullPath);
+                task.InsertScheduleTask(session.FileSystemContext.UserPendingTaskFileFullPath, allScheduleTasks);
                 // int.MaxValue clears the whole working file.
-                task.DeleteScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath, int.MaxValue);
+                task.DeleteScheduleTask(session.FileSystemContext.WorkingTaskFileFullPath, int.MaxValue);
 
                 while (true)
                 {
                     // First, this thread should stop at this point and wait for wake up signal (e.g. user's queue is empty, new write task is finished)
-                    obj.LoadTaskEvent.WaitOne();
-                    if (obj.IsKilling)
+                    session.LoadTaskEvent.WaitOne();
+                    if (session.IsKilling)
                     {
                         break;
                     }
@@ -281,35 +281,35 @@ namespace CyleNo.WinApp.BLL.Users
                         () => "Task queue is empty and start to load more tasks from disk ...");
                     // Tasks load only when the in-memory queue is empty, so a wake-up while work
                     // is pending does nothing.
-                    if (obj.HasNoPendingTasks()) // User has no task in the queue
+                    if (session.HasNoPendingTasks()) // User has no task in the queue
                     {
                         try
                         {
-                            IEnumerable<ScheduleTask> pendingTasks = task.LoadScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath,
+                            IEnumerable<ScheduleTask> pendingTasks = task.LoadScheduleTask(session.FileSystemContext.UserPendingTaskFileFullPath,
                                 maxNumberOfTasks);
                             if (pendingTasks.Count() == 0)
                             {
                                 // With no pending work, the local revision is raised to the server
                                 // revision and a background consistency check is started.
-                                if (obj.InstanceContext.ServerRevision > obj.InstanceContext.LocalRevision)
+                                if (session.InstanceContext.ServerRevision > session.InstanceContext.LocalRevision)
                                 {
-                                    obj.InstanceContext.LocalRevision = obj.InstanceContext.ServerRevision;
+                                    session.InstanceContext.LocalRevision = session.InstanceContext.ServerRevision;
                                     // Since it is a sanity check for now, no need to wait for it after trigger it
-                                    SessionThreads.StartSanityCheck(obj);
+                                    SessionThreads.StartSanityCheck(session);
                                 }
                                 continue;
                             }
 
                             // send the pending tasks back to working task
-                            task.InsertScheduleTask(obj.FileSystemContext.WorkingTaskFileFullPath, pendingTasks);
+                            task.InsertScheduleTask(session.FileSystemContext.WorkingTaskFileFullPath, pendingTasks);
                             ZeroPenaltyLogger.ZPDebug(_logger, () => string.Format("Just send {0} tasks (normal) into the scheduler queue.", pendingTasks.Count()));
                             // This removes as many tasks as were loaded, assuming LoadScheduleTask
                             // returns the first entries of the pending file.
-                            task.DeleteScheduleTask(obj.FileSystemContext.UserPendingTaskFileFullPath, pendingTasks.Count());
+                            task.DeleteScheduleTask(session.FileSystemContext.UserPendingTaskFileFullPath, pendingTasks.Count());
 
                             foreach (var t in pendingTasks)
                             {
-                                obj.TaskSchedulingCenter.Enqueue(t);
+                                session.TaskSchedulingCenter.Enqueue(t);
                             }
                         }
                         catch (Exception e)
