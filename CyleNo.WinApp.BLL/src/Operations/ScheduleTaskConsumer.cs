@@ -707,7 +707,7 @@ namespace CyleNo.WinApp.BLL.Operations
                 // States below 1024 take the activity id from the hash code of the local full
                 // path. Higher states use the server GlobalId. string.GetHashCode is not stable
                 // across processes, so a path-based id holds only within this run.
-                input.ActivityLog = new SyncActivity((int)(task.State) < 1024 ? input.TargetFullPath.GetHashCode().ToString() :
+                input.ActivityLog = new SyncActivity(task.State < ObjectState.RemotelyAdded ? input.TargetFullPath.GetHashCode().ToString() :
                     input.TaskProp.GlobalId.ToString(), input.TaskProp.Name, input.TargetFullPath, isFolder,
                     input.TaskProp.Size, (SyncActivityEnum)input.TaskProp.State,
                     true, input.TaskProp.IsSharedViaSharelink);
@@ -850,7 +850,7 @@ namespace CyleNo.WinApp.BLL.Operations
 
                 // The same id rule applies here: a path hash below 1024, the GlobalId otherwise.
                 // Unlike the single-item form, this activity also carries the GlobalHash.
-                input.ActivityLog = new SyncActivity((int)(task.State) < 1024 ? input.TargetFullPath.GetHashCode().ToString() :
+                input.ActivityLog = new SyncActivity(task.State < ObjectState.RemotelyAdded ? input.TargetFullPath.GetHashCode().ToString() :
                      input.TaskProp.GlobalId.ToString(), input.TaskProp.GlobalHash, input.TaskProp.Name,
                      input.TargetFullPath, false,
                      input.TaskProp.Size, (SyncActivityEnum)input.TaskProp.State,
@@ -943,7 +943,7 @@ namespace CyleNo.WinApp.BLL.Operations
                     isFolder = targetMetadata.IsFolder;
                 }
 
-                input.ActivityLog = new SyncActivity((int)(task.State) < 1024 ? input.TargetFullPath.GetHashCode().ToString() :
+                input.ActivityLog = new SyncActivity(task.State < ObjectState.RemotelyAdded ? input.TargetFullPath.GetHashCode().ToString() :
                     input.TaskProp.GlobalId.ToString(), input.TaskProp.Name, input.TargetFullPath, isFolder,
                     0, (SyncActivityEnum)input.TaskProp.State,
                     true, input.TaskProp.IsSharedViaSharelink);
@@ -1064,7 +1064,7 @@ namespace CyleNo.WinApp.BLL.Operations
 
                 // This is the directory form of the two-item activity, so it is flagged as a
                 // folder and given size 0.
-                input.ActivityLog = new SyncActivity((int)(task.State) < 1024 ? input.TargetFullPath.GetHashCode().ToString() :
+                input.ActivityLog = new SyncActivity(task.State < ObjectState.RemotelyAdded ? input.TargetFullPath.GetHashCode().ToString() :
                         input.TaskProp.GlobalId.ToString(), input.TaskProp.GlobalHash, input.TaskProp.Name, input.TargetFullPath, true,
                         0, (SyncActivityEnum)input.TaskProp.State, true, input.TaskProp.IsSharedViaSharelink);
 
