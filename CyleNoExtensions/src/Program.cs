@@ -161,7 +161,7 @@ namespace CyleNoExtensions
                     }
 
                     // Clone to CyleNo root
-                    DirectoryCopy(itemPath, cylenoRoot + @"\CyleNo\" + itemName, true); ;
+                    DirectoryCopy(itemPath, cylenoRoot + @"\CyleNo\" + itemName, true);
                     ShowMessage(itemName + " has been copied to " + username + "'s CyleNo root directory.");
                     if (!CyleNoRunning())
                     {
