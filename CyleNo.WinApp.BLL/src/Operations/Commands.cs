@@ -105,7 +105,7 @@ namespace CyleNo.WinApp.BLL.Operations
             var lastGlobalSortKeyReceivedOnPrevPage = string.Empty;
             var lastGlobalSortKeyReceivedOnCurrPage = string.Empty;
             var currentPageNum = 0;
-            var pageOffset = 100;
+            var pageSize = 100;
             var downloadedFileNum = 0;
             var liveContentOnServer = new SortedSet<long>();
             var allIsOk = true;
@@ -131,7 +131,7 @@ namespace CyleNo.WinApp.BLL.Operations
 
                 var scrapeResult = new Tuple<int, int, long, bool>(0, 0, 0, false);
                 var listChildrenResponse = _sessionContext.Client.FileApi.ListFiles(dirMetadata.GlobalHash, 1, 0, currentPageNum,
-                    pageOffset, lastGlobalSortKeyReceivedOnPrevPage, lastGlobalSortKeyReceivedOnCurrPage, out scrapeResult);
+                    pageSize, lastGlobalSortKeyReceivedOnPrevPage, lastGlobalSortKeyReceivedOnCurrPage, out scrapeResult);
 
                 if (listChildrenResponse.AnyExceptionOnAPICall)
                 {

@@ -1464,10 +1464,10 @@ namespace CyleNo.WinApp.BLL.Operations
                 _sessionContext.SyncMetric.UpdateLocalCounterBy(false, 1);
                 ReportSuccess(input.ActivityLog);
 
-                long createdLocalFileSize = 0;
+                long maxRevision = 0;
                 // A newly created folder is filled by downloading its whole subtree from
-                // syncMetadata. The size counter is passed by reference and ignored afterwards.
-                _sessionContext.Command.DownloadEntireSystemHelper(null, syncMetadata, true, ref createdLocalFileSize);
+                // syncMetadata. The revision counter is passed by reference and ignored afterwards.
+                _sessionContext.Command.DownloadEntireSystemHelper(null, syncMetadata, true, ref maxRevision);
             }
             else
             {
